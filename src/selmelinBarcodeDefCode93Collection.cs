@@ -1,0 +1,241 @@
+namespace selmelin.Imaging
+{
+	internal partial class selmelinBarcodeDefCode93Collection: selmelinBarcodeDef
+	{
+		public const int StartValue = 0x2F;
+
+		public const int Shift1Value = 0x2B;
+
+		public const int Shift2Value = 0x2C;
+
+		public const int Shift3Value = 0x2D;
+
+		public const int Shift4Value = 0x2E;
+
+		static selmelinBarcodeDefCode93Collection()
+		{
+			cDefaultInstance = new selmelinBarcodeDefCode93Collection();
+			Shift2Map = new sbyte[23];
+			Shift2Map[0] = 0x1B;
+			Shift2Map[1] = 0x1C;
+			Shift2Map[2] = 0x1D;
+			Shift2Map[3] = 0x1E;
+			Shift2Map[4] = 0x1F;
+			Shift2Map[5] = 59;
+			Shift2Map[6] = 60;
+			Shift2Map[7] = 61;
+			Shift2Map[8] = 62;
+			Shift2Map[9] = 63;
+			Shift2Map[10] = 0x5B;
+			Shift2Map[11] = 0x5C;
+			Shift2Map[12] = 0x5D;
+			Shift2Map[13] = 0x5E;
+			Shift2Map[14] = 0x5F;
+			Shift2Map[15] = 0x7B;
+			Shift2Map[16] = 0x7C;
+			Shift2Map[17] = 0x7D;
+			Shift2Map[18] = 0x7E;
+			Shift2Map[19] = 0x7F;
+			Shift2Map[20] = 0;
+			Shift2Map[21] = 0x40;
+			Shift2Map[22] = 0x60;
+		}
+
+		public selmelinBarcodeDefCode93Collection()
+		{
+			this.hashItem = new selmelinHashInt();
+			this.hashItemByValue = new selmelinHashInt();
+			this.Init();
+		}
+
+		public static selmelinBarcodeDefCode93Collection GlobalInstance
+		{
+			get
+			{
+				return selmelinBarcodeDefCode93Collection.cDefaultInstance;
+			}
+		}
+
+		/// <summary>
+		/// Returns 1 only when both check characters match, else 0. Index 0 is skipped and the last
+		/// two positions hold C then K before the final value, so fewer than 5 values fail.
+		/// </summary>
+		public override int ValidateCheckSum(int[] _Value, int nBarValue)
+		{
+			if (nBarValue < 5)
+			{
+				return 0;
+			}
+			int num = 0;
+			int num2 = 1;
+			// C check: data is weighted from the rightmost, with weights 1 to 20 that cycle back
+			// to 1. For data 10, 20: (20*1 + 10*2) % 47 = 40.
+			int num3 = nBarValue - 4;
+			if (num3 >= 1)
+			{
+				do
+				{
+					num = _Value[num3] * num2 + num;
+					num2++;
+					if (num2 > 20)
+					{
+						num2 = 1;
+					}
+					num3--;
+				}
+				while (num3 >= 1);
+			}
+			int num4 = nBarValue - 3;
+			if (num % 47 != _Value[num4])
+			{
+				return 0;
+			}
+			num = 0;
+			num2 = 1;
+			// K check also weighs in C, with weights cycling 1 to 15. Continuing the example:
+			// (40*1 + 20*2 + 10*3) % 47 = 16.
+			num3 = num4;
+			if (num3 >= 1)
+			{
+				do
+				{
+					num = _Value[num3] * num2 + num;
+					num2++;
+					if (num2 > 15)
+					{
+						num2 = 1;
+					}
+					num3--;
+				}
+				while (num3 >= 1);
+			}
+			if (num % 47 != _Value[nBarValue - 2])
+			{
+				return 0;
+			}
+			return 1;
+		}
+
+		public override selmelinBarcodeInfo Decode(int[] Code, int nCode)
+		{
+			int num = 1;
+			sbyte b2;
+			_selmelinBarcodeInfo barcodeInfo = new _selmelinBarcodeInfo();
+			barcodeInfo.BarcodeType = selmelinBarcodeType.Code93;
+			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
+			// Skips the start value at index 0 and the last three values, which are the two checks
+			// and the final value.
+			if (1 < nCode - 3)
+			{
+				do
+				{
+					selmelinBarcodeDefCode93 itemByValue = this.get_ItemByValue(Code[num]);
+					// Values 43 to 46 are shifts that consume the next symbol. For example, shift
+					// 46 followed by value 10 gives 10 + 87 = 97.
+					switch (itemByValue.Value - Shift1Value)
+					{
+					case 0:
+						num++;
+						b2 = (sbyte)((sbyte)this.get_ItemByValue(Code[num]).Value - 9);
+						break;
+					case 1:
+						num++;
+						// Shift2Map has 23 entries, so only symbol values 10 to 32 index into it.
+						b2 = selmelinBarcodeDefCode93Collection.Shift2Map[this.get_ItemByValue(Code[num]).Value - 10];
+						break;
+					case 2:
+						num++;
+						b2 = (sbyte)((sbyte)this.get_ItemByValue(Code[num]).Value + 23);
+						break;
+					case 3:
+						num++;
+						b2 = (sbyte)((sbyte)this.get_ItemByValue(Code[num]).Value + 87);
+						break;
+					default:
+						b2 = itemByValue.Text;
+						break;
+					}
+					stringBuilder.Append((char)b2, 1);
+					num++;
+				}
+				while (num < nCode - 3);
+			}
+
+			barcodeInfo.Text = stringBuilder.ToString();
+			return barcodeInfo;
+		}
+
+		public override unsafe int GetValue(int Pos, int Code, int* IsLast)
+		{
+			*IsLast = 0;
+			selmelinBarcodeDefCode93 itemByCode = this.get_ItemByCode(Code);
+			if (itemByCode == null)
+			{
+				return -1;
+			}
+			// Start and stop share value 47, so only a 47 after position 0 marks the end.
+			if (Pos > 0 && itemByCode.Value == 47)
+			{
+				*IsLast = 1;
+			}
+			return itemByCode.Value;
+		}
+
+		/// <summary>
+		/// Each Code 93 symbol has 3 bars and 3 spaces over 9 modules.
+		/// </summary>
+		public override int GetBarCountMax()
+		{
+			return 6;
+		}
+
+		public override int GetBarCount(int Pos)
+		{
+			return 6;
+		}
+
+		public override int GetBarCountToRead(int Pos)
+		{
+			return 6;
+		}
+
+		public override int GetBitCountMax()
+		{
+			return 9;
+		}
+
+		public override int GetBitCount(int Pos)
+		{
+			return 9;
+		}
+
+		public override int GetBlackBarCount(int Pos)
+		{
+			return 3;
+		}
+
+		public selmelinBarcodeDefCode93 get_ItemByCode(int code)
+		{
+			return (selmelinBarcodeDefCode93)this.hashItem[code];
+		}
+
+		public selmelinBarcodeDefCode93 get_ItemByValue(int value)
+		{
+			return (selmelinBarcodeDefCode93)this.hashItemByValue[value];
+		}
+
+		private void Add(selmelinBarcodeDefCode93 d)
+		{
+			this.hashItem.Add(d.Code, d);
+			this.hashItemByValue.Add(d.Value, d);
+		}
+
+		private static selmelinBarcodeDefCode93Collection cDefaultInstance;
+
+		private static sbyte[] Shift2Map;
+
+		private selmelinHashInt hashItem;
+
+		private selmelinHashInt hashItemByValue;
+	}
+}
