@@ -87,6 +87,79 @@ namespace selmelin.Imaging
 			return I_CalcBarCode(bcbuf, IsLast);
 		}
 
+		/// <summary>
+		/// Reads the symbol at position bcbuf.Count from the last GetBarCount bars: their modules
+		/// (the def's CalcBarWidth where it overrides the bar width) are black where a bar covers
+		/// at least half of them, the leftmost module being the lowest bit, and the def's GetValue
+		/// turns that pattern into the value, which goes into bcbuf. Up to two modules covered
+		/// between a quarter and three quarters are unsure; each pattern with them flipped that
+		/// is a symbol too is kept in bcbuf as a candidate. -1 when no symbol fits or the module
+		/// width strays more than BarWidthPerBitTolerance from that of the first symbol.
+		/// </summary>
+		private unsafe int I_CalcBarCode(selmelinBCBuffer bcbuf, int *IsLast)
+		{
+			int Pos = bcbuf.Count;
+			int BarCount = GetBarCount(Pos);
+			int BitCount = GetBitCount(Pos);
+			int[] bw = new int[BarCount];
+			int[] Values = new int[4];
+			int Total = 0;
+			int Code = 0;
+			int Last = 0;
+			int I, J, Value;
+			double BarWidth;
+
+			*IsLast = 0;
+			if (cCount < BarCount || this[Pos, 0] == 0)
+				return(-1);
+			for (I = 0; I < BarCount; I++)
+			{
+				bw[I] = get_BarWidth(Pos, I);
+				Total = bw[I] + Total;
+			}
+			BarWidth = (double)Total / BitCount;
+			if (BarcodeDef.OverrideBarWidth != 0)
+				BarcodeDef.CalcBarWidth(Pos, bw, BarCount, &BarWidth, &BitCount);
+			if (Pos == 0)
+				cScale = BarWidth;
+			else if (Math.Abs(BarWidth / cScale - 1.0) > BarWidthPerBitTolerance)
+				return(-1);
+
+			CalcUeberdeckung(Pos, BarCount, BarWidth, BitCount, cPBitSet);
+			nUnsure = 0;
+			for (I = 0; I < BitCount; I++)
+			{
+				if (*(cPBitSet + I) >= 0.5)
+					Code |= 1 << I;
+				if (Math.Abs(*(cPBitSet + I) - 0.5) < 0.25 && nUnsure < 2)
+				{
+					*(Unsure + nUnsure) = I;
+					nUnsure = nUnsure + 1;
+				}
+			}
+
+			nPossibleCodes = 0;
+			for (I = 0; I < (1 << nUnsure); I++)
+			{
+				int c = Code;
+				for (J = 0; J < nUnsure; J++)
+					if (((I >> J) & 1) != 0)
+						c ^= 1 << *(Unsure + J);
+				Value = BarcodeDef.GetValue(Pos, c, &Last);
+				if (Value >= 0)
+				{
+					if (nPossibleCodes == 0)
+						*IsLast = Last;
+					Values[nPossibleCodes] = Value;
+					nPossibleCodes = nPossibleCodes + 1;
+				}
+				Last = 0;
+			}
+			if (nPossibleCodes == 0 || bcbuf.Add(Values, nPossibleCodes) == 0)
+				return(-1);
+			return(Values[0]);
+		}
+
 		public unsafe int get_BarWidth(int Pos, int Index)
 		{
 			// Index 0 is the oldest of the last GetBarCount(Pos) bars. Adding BarCountMax keeps

@@ -34,6 +34,22 @@ namespace selmelin.Imaging
 			}
 			return result;
 		}
+		/// <summary>
+		/// Bin2Int of a managed string, through an ANSI copy (Module.nc and nd).
+		/// </summary>
+		public unsafe int Bin2Int(string bin)
+		{
+			SC sc;
+			Module.nc(&sc, bin);
+			try
+			{
+				return Bin2Int(sc.p);
+			}
+			finally
+			{
+				Module.nd(&sc);
+			}
+		}
 		public selmelinBarcodeDef()
 		{
 			OverrideBarWidth = 0;

@@ -261,6 +261,26 @@ namespace selmelin.Imaging
 			}
 		}
 
+		/// <summary>
+		/// Digits 0-9, '-' as 10 and start/stop '*' as 11, each keyed by its modules, leftmost
+		/// first, with wide bars and spaces two modules.
+		/// </summary>
+		private void Init()
+		{
+			Add(new selmelinBarcodeDefCode11(Bin2Int("101011"), 0, (sbyte)'0'));
+			Add(new selmelinBarcodeDefCode11(Bin2Int("1101011"), 1, (sbyte)'1'));
+			Add(new selmelinBarcodeDefCode11(Bin2Int("1001011"), 2, (sbyte)'2'));
+			Add(new selmelinBarcodeDefCode11(Bin2Int("1100101"), 3, (sbyte)'3'));
+			Add(new selmelinBarcodeDefCode11(Bin2Int("1011011"), 4, (sbyte)'4'));
+			Add(new selmelinBarcodeDefCode11(Bin2Int("1101101"), 5, (sbyte)'5'));
+			Add(new selmelinBarcodeDefCode11(Bin2Int("1001101"), 6, (sbyte)'6'));
+			Add(new selmelinBarcodeDefCode11(Bin2Int("1010011"), 7, (sbyte)'7'));
+			Add(new selmelinBarcodeDefCode11(Bin2Int("1101001"), 8, (sbyte)'8'));
+			Add(new selmelinBarcodeDefCode11(Bin2Int("110101"), 9, (sbyte)'9'));
+			Add(new selmelinBarcodeDefCode11(Bin2Int("101101"), 10, (sbyte)'-'));
+			Add(new selmelinBarcodeDefCode11(Bin2Int("1011001"), 11, (sbyte)'*'));
+		}
+
 		private void Add(selmelinBarcodeDefCode11 d)
 		{			
 			hashItem.Add(d.Code, d);

@@ -15,6 +15,28 @@ namespace selmelin.Imaging
 		private string[] cText;
 		private e cBarWidth;
 		/// <summary>
+		/// One symbol from its six bar widths in modules, black first, its value and its text in
+		/// sets A and B (as character codes).
+		/// </summary>
+		public unsafe selmelinBarcodeDefCode128(int w1, int w2, int w3, int w4, int w5, int w6, int Value, int TextA, int TextB)
+		{
+			int bit = 1;
+			cBarWidth.Width[0] = w1;
+			cBarWidth.Width[1] = w2;
+			cBarWidth.Width[2] = w3;
+			cBarWidth.Width[3] = w4;
+			cBarWidth.Width[4] = w5;
+			cBarWidth.Width[5] = w6;
+			cCode = 0;
+			for (int i = 0; i < 6; i++)
+			{
+				// Even bars are black, so the leftmost module is the lowest bit of cCode.
+				AddToCode((i % 2 == 0) ? 1 : 0, cBarWidth.Width[i], &bit);
+			}
+			cValue = Value;
+			cText = new string[] { ((char)TextA).ToString(), ((char)TextB).ToString() };
+		}
+		/// <summary>
 		/// Adds Value modules to the pattern, setting them only for a black bar; bit is shared
 		/// across calls so successive bars continue at the next position.
 		/// </summary>
@@ -50,6 +72,13 @@ namespace selmelin.Imaging
 			}
 		}
 		/// <summary>
+		/// Width in modules of bar Index (0 to 5)
+		/// </summary>
+		public unsafe int get_BarWidth(int Index)
+		{
+			return cBarWidth.Width[Index];
+		}
+		/// <summary>
 		/// Variante picks one of the text forms of this symbol; the collection indexes the one at
 		/// 1.
 		/// </summary>
@@ -57,5 +86,15 @@ namespace selmelin.Imaging
 		{
 			return cText[Variante];
 		}
+	}
+}
+namespace selmelin.Imaging
+{
+	/// <summary>
+	/// The six bar widths of one Code 128 symbol, in modules, black first.
+	/// </summary>
+	unsafe struct e
+	{
+		public fixed int Width[6];
 	}
 }

@@ -48,6 +48,64 @@ namespace selmelin.Imaging
 			}
 			return Check % 103 == Value[nBarValue - 2] ? 1 : 0;
 		}
+		/// <summary>
+		/// The text of the data symbols between start and check. The start symbol picks set A, B
+		/// or C; 99, 100 and 101 switch to C, B and A, and 98 takes the next symbol from the other
+		/// of A and B. Set C gives two digits per symbol; the function codes give no text.
+		/// </summary>
+		public override selmelinBarcodeInfo Decode(int[] Code, int nCode)
+		{
+			_selmelinBarcodeInfo Result = new _selmelinBarcodeInfo();
+			System.Text.StringBuilder sb = new System.Text.StringBuilder();
+			int Set = Code[0] - selmelinBarcodeDefCode128.StartAValue;
+			int Current;
+			int Shift = 0;
+			int i;
+			
+			Result.BarcodeType = selmelinBarcodeType.Code128;
+			for (i = 1; i < nCode - 2; i++)
+			{
+				Current = (Shift != 0) ? 1 - Set : Set;
+				Shift = 0;
+				if (Current == 2)
+				{
+					if (Code[i] < 100)
+					{
+						sb.Append(Code[i].ToString("00"));
+					}
+					else if (Code[i] == 100)
+					{
+						Set = 1;
+					}
+					else if (Code[i] == 101)
+					{
+						Set = 0;
+					}
+				}
+				else if (Code[i] < 96)
+				{
+					sb.Append(get_ItemByValue(Code[i]).get_Text(Current));
+				}
+				else if (Code[i] == 98)
+				{
+					Shift = 1;
+				}
+				else if (Code[i] == 99)
+				{
+					Set = 2;
+				}
+				else if (Code[i] == 100 && Current == 0)
+				{
+					Set = 1;
+				}
+				else if (Code[i] == 101 && Current == 1)
+				{
+					Set = 0;
+				}
+			}
+			Result.Text = sb.ToString();
+			return Result;
+		}
 		public override unsafe int GetValue(int Pos, int Code, int* IsLast)
 		{
 			

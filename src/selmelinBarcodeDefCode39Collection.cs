@@ -257,6 +257,58 @@ namespace selmelin.Imaging
 			*BitCount = BestBits;
 		}
 
+		/// <summary>
+		/// The 43 characters with their mod-43 values and start/stop '*' as 43, each keyed by its
+		/// 15 modules, leftmost first, with wide bars and spaces three modules.
+		/// </summary>
+		private void Init()
+		{
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101000111011101"), 0, (sbyte)'0'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111010001010111"), 1, (sbyte)'1'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101110001010111"), 2, (sbyte)'2'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111011100010101"), 3, (sbyte)'3'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101000111010111"), 4, (sbyte)'4'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111010001110101"), 5, (sbyte)'5'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101110001110101"), 6, (sbyte)'6'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101000101110111"), 7, (sbyte)'7'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111010001011101"), 8, (sbyte)'8'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101110001011101"), 9, (sbyte)'9'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111010100010111"), 10, (sbyte)'A'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101110100010111"), 11, (sbyte)'B'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111011101000101"), 12, (sbyte)'C'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101011100010111"), 13, (sbyte)'D'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111010111000101"), 14, (sbyte)'E'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101110111000101"), 15, (sbyte)'F'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101010001110111"), 16, (sbyte)'G'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111010100011101"), 17, (sbyte)'H'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101110100011101"), 18, (sbyte)'I'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101011100011101"), 19, (sbyte)'J'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111010101000111"), 20, (sbyte)'K'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101110101000111"), 21, (sbyte)'L'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111011101010001"), 22, (sbyte)'M'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101011101000111"), 23, (sbyte)'N'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111010111010001"), 24, (sbyte)'O'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101110111010001"), 25, (sbyte)'P'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101010111000111"), 26, (sbyte)'Q'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111010101110001"), 27, (sbyte)'R'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101110101110001"), 28, (sbyte)'S'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101011101110001"), 29, (sbyte)'T'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111000101010111"), 30, (sbyte)'U'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("100011101010111"), 31, (sbyte)'V'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111000111010101"), 32, (sbyte)'W'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("100010111010111"), 33, (sbyte)'X'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111000101110101"), 34, (sbyte)'Y'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("100011101110101"), 35, (sbyte)'Z'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("100010101110111"), 36, (sbyte)'-'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("111000101011101"), 37, (sbyte)'.'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("100011101011101"), 38, (sbyte)' '));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("100010001000101"), 39, (sbyte)'$'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("100010001010001"), 40, (sbyte)'/'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("100010100010001"), 41, (sbyte)'+'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("101000100010001"), 42, (sbyte)'%'));
+			Add(new selmelinBarcodeDefCode39(Bin2Int("100010111011101"), 43, (sbyte)'*'));
+		}
+
 		private void Add(selmelinBarcodeDefCode39 d)
 		{			
 			hashItem.Add(d.Code, d);

@@ -224,6 +224,62 @@ namespace selmelin.Imaging
 			return (selmelinBarcodeDefCode93)this.hashItemByValue[value];
 		}
 
+		/// <summary>
+		/// The 43 characters, the shifts ($), (%), (/) and (+) as 43 to 46 and start/stop as 47, each
+		/// keyed by its nine modules, leftmost first.
+		/// </summary>
+		private void Init()
+		{
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100010100"), 0, (sbyte)'0'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101001000"), 1, (sbyte)'1'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101000100"), 2, (sbyte)'2'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101000010"), 3, (sbyte)'3'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100101000"), 4, (sbyte)'4'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100100100"), 5, (sbyte)'5'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100100010"), 6, (sbyte)'6'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101010000"), 7, (sbyte)'7'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100010010"), 8, (sbyte)'8'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100001010"), 9, (sbyte)'9'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("110101000"), 10, (sbyte)'A'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("110100100"), 11, (sbyte)'B'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("110100010"), 12, (sbyte)'C'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("110010100"), 13, (sbyte)'D'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("110010010"), 14, (sbyte)'E'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("110001010"), 15, (sbyte)'F'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101101000"), 16, (sbyte)'G'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101100100"), 17, (sbyte)'H'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101100010"), 18, (sbyte)'I'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100110100"), 19, (sbyte)'J'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100011010"), 20, (sbyte)'K'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101011000"), 21, (sbyte)'L'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101001100"), 22, (sbyte)'M'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101000110"), 23, (sbyte)'N'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100101100"), 24, (sbyte)'O'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100010110"), 25, (sbyte)'P'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("110110100"), 26, (sbyte)'Q'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("110110010"), 27, (sbyte)'R'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("110101100"), 28, (sbyte)'S'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("110100110"), 29, (sbyte)'T'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("110010110"), 30, (sbyte)'U'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("110011010"), 31, (sbyte)'V'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101101100"), 32, (sbyte)'W'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101100110"), 33, (sbyte)'X'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100110110"), 34, (sbyte)'Y'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100111010"), 35, (sbyte)'Z'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100101110"), 36, (sbyte)'-'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("111010100"), 37, (sbyte)'.'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("111010010"), 38, (sbyte)' '));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("111001010"), 39, (sbyte)'$'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101101110"), 40, (sbyte)'/'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101110110"), 41, (sbyte)'+'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("110101110"), 42, (sbyte)'%'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100100110"), 43, (sbyte)'$'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("111011010"), 44, (sbyte)'%'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("111010110"), 45, (sbyte)'/'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("100110010"), 46, (sbyte)'+'));
+			this.Add(new selmelinBarcodeDefCode93(this.Bin2Int("101011110"), 47, (sbyte)'*'));
+		}
+
 		private void Add(selmelinBarcodeDefCode93 d)
 		{
 			this.hashItem.Add(d.Code, d);

@@ -21,7 +21,7 @@ namespace selmelin.Imaging
 			ReadMode = selmelinBarcodeReadMode.WholeBitmap;
 			BarcodeType = 1;
 			cIgnoreCheckSum = 0;
-			ScaleTolerance = 0;
+			cScaleTolerance = 0;
 			cCheckConnected = 1;
 			cMinBarWidth = 1;
 		}

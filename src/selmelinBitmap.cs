@@ -102,6 +102,25 @@ public partial class selmelinBitmap : IDisposable
 	}
 
 	/// <summary>
+	/// Wraps bmp (Copy 0) or takes a copy of it with the same pixel format, palette and resolution.
+	/// </summary>
+	private void Construct(Bitmap bmp, int Copy)
+	{
+		if (Copy != 0)
+		{
+			cBmp = bmp.Clone(new Rectangle(0, 0, bmp.Width, bmp.Height), bmp.PixelFormat);
+			cBmp.SetResolution(bmp.HorizontalResolution, bmp.VerticalResolution);
+		}
+		else
+		{
+			cBmp = bmp;
+		}
+		disposed = 0;
+		cAccessCount = 0;
+		Interlocked.Increment(ref cBmpCount);
+	}
+
+	/// <summary>
 	/// Save a bitmap
 	/// </summary>
 	/// <param name="f">The stream to write the bitmap to</param>
@@ -319,14 +338,262 @@ public partial class selmelinBitmap : IDisposable
 	}
 
 	/// <summary>
+	/// Read the barcodes of the types in param.BarcodeType, row by row, in the whole bitmap or in
+	/// param.ScanRect. The output barcodes are in pixels.
+	/// </summary>
+	/// <returns>The results of the scan</returns>
+	public unsafe selmelinBarcodeInfoCollection ReadBarcodes(selmelinBarcodeReaderParameter param)
+	{
+		if (selmelinLicense.IsExpired != 0)
+		{
+			throw new InvalidOperationException("The trial period has expired.");
+		}
+		Rectangle area = new Rectangle(0, 0, Width, Height);
+		if (param.ReadMode == selmelin.SystemHelper.selmelinBarcodeReadMode.ScanRect)
+		{
+			area.Intersect(param.ScanRect);
+		}
+		_selmelinBarcodeInfoCollection found = new _selmelinBarcodeInfoCollection();
+		selmelinReadBarcodesArgs args = new selmelinReadBarcodesArgs();
+		args.BarcodeType = param.BarcodeType;
+		args.StartCol = area.X;
+		args.Width = area.Width;
+		args.IgnoreCheckSum = param.IgnoreCheckSum;
+		args.ScaleTolerance = param.ScaleTolerance;
+		args.MinBarWidth = param.MinBarWidth;
+		Access();
+		try
+		{
+			for (args.Row = area.Top; args.Row < area.Bottom; args.Row++)
+			{
+				if (cBmpData.PixelFormat == PixelFormat.Format1bppIndexed)
+				{
+					args.RowData = (sbyte*)(cBmpStride * args.Row + pBits);
+					args.PreserveRowData = 1;
+				}
+				else
+				{
+					args.RowData = (sbyte*)Module.@new((uint)(Width + 7) / 8);
+					args.PreserveRowData = 0;
+					for (int col = 0; col < Width; col++)
+					{
+						byte mask = (byte)(128 >> col % 8);
+						args.RowData[col / 8] = (sbyte)((GetPixel1bpp(col, args.Row) == 0) ? (args.RowData[col / 8] & ~mask) : (args.RowData[col / 8] | mask));
+					}
+				}
+				try
+				{
+					ReadBarcodesRow(args, found);
+				}
+				finally
+				{
+					if (args.PreserveRowData == 0)
+					{
+						args.FreeRowData();
+					}
+				}
+			}
+		}
+		finally
+		{
+			Release();
+		}
+		if (param.CheckConnected != 0)
+		{
+			return Module.SelectValidBarcodes(found, this);
+		}
+		return found;
+	}
+
+	/// <summary>
+	/// Reads one row: its bars go through the width decoder for each of Code 39, 128, 11 and 93
+	/// in the mask, and the row's packed data through the narrow/wide scanner for Code 39 and
+	/// Interleaved 2 of 5.
+	/// </summary>
+	private unsafe void ReadBarcodesRow(selmelinReadBarcodesArgs args, _selmelinBarcodeInfoCollection found)
+	{
+		int end = args.StartCol + args.Width;
+		int[] bw = new int[args.Width + 1];
+		int[] bb = new int[args.Width + 1];
+		int[] bs = new int[args.Width + 1];
+		int nBars = 0;
+		for (int col = args.StartCol; col < end; col++)
+		{
+			int black = ((args.RowData[col / 8] & (128 >> col % 8)) == 0) ? 1 : 0;
+			if (nBars == 0 || bb[nBars - 1] != black)
+			{
+				bs[nBars] = col;
+				bw[nBars] = 0;
+				bb[nBars] = black;
+				nBars++;
+			}
+			bw[nBars - 1]++;
+		}
+		if ((args.BarcodeType & (int)selmelinBarcodeType.Code39) != 0)
+		{
+			ReadBarcodesRow(args, selmelinBarcodeDefCode39Collection.GlobalInstance, bw, bb, bs, nBars, found);
+		}
+		if ((args.BarcodeType & (int)selmelinBarcodeType.Code128) != 0)
+		{
+			ReadBarcodesRow(args, selmelinBarcodeDefCode128Collection.GlobalInstance, bw, bb, bs, nBars, found);
+		}
+		if ((args.BarcodeType & (int)selmelinBarcodeType.Code11) != 0)
+		{
+			ReadBarcodesRow(args, selmelinBarcodeDefCode11Collection.GlobalInstance, bw, bb, bs, nBars, found);
+		}
+		if ((args.BarcodeType & (int)selmelinBarcodeType.Code93) != 0)
+		{
+			ReadBarcodesRow(args, selmelinBarcodeDefCode93Collection.GlobalInstance, bw, bb, bs, nBars, found);
+		}
+		for (int type = (int)selmelinBarcodeType.Code39; type <= (int)selmelinBarcodeType.i2of5; type <<= 1)
+		{
+			if ((args.BarcodeType & type) != 0)
+			{
+				selmelinNWScanner scanner = new selmelinNWScanner((selmelinBarcodeType)type, args.RowData, args.Row, args.MinBarWidth);
+				scanner.IgnoreCheckSum = args.IgnoreCheckSum;
+				scanner.Scan(args.StartCol, end);
+				found.Add(scanner.Barcodes);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Tries each black bar after a space as the start of a barcode of def: symbol by symbol,
+	/// GetBarCountToRead bars go into the decoder until the stop symbol, then the buffer checks
+	/// and decodes them. A black bar right after the stop (Code 128's final bar) is part of it.
+	/// </summary>
+	private unsafe void ReadBarcodesRow(selmelinReadBarcodesArgs args, selmelinBarcodeDef def, int[] bw, int[] bb, int[] bs, int nBars, _selmelinBarcodeInfoCollection found)
+	{
+		selmelinBCBuffer bcbuf = new selmelinBCBuffer(def);
+		bcbuf.IgnoreCheckSum = args.IgnoreCheckSum;
+		using (selmelinBarcodeDecoder decoder = new selmelinBarcodeDecoder(def))
+		{
+			for (int start = 1; start < nBars; start++)
+			{
+				if (bb[start] == 0)
+				{
+					continue;
+				}
+				int bar = start;
+				int isLast = 0;
+				int value = 0;
+				bcbuf.Clear();
+				while (isLast == 0 && value >= 0)
+				{
+					int n = def.GetBarCountToRead(bcbuf.Count);
+					if (bar + n > nBars)
+					{
+						value = -1;
+						break;
+					}
+					for (int i = bar; i < bar + n; i++)
+					{
+						decoder.AddBar(bw[i], bb[i]);
+					}
+					bar += n;
+					value = decoder.CalcBarCode(bcbuf, &isLast);
+				}
+				if (value < 0)
+				{
+					continue;
+				}
+				_selmelinBarcodeInfo bi = bcbuf.Decode();
+				if (bi == null)
+				{
+					continue;
+				}
+				if (bar < nBars && bb[bar] != 0)
+				{
+					bar++;
+				}
+				bi.AddLocation(bs[start], bs[bar - 1] + bw[bar - 1] - 1, args.Row);
+				found.Add(bi);
+				start = bar - 1;
+			}
+		}
+	}
+
+	/// <summary>
+	/// Write a Code 128 (set B) barcode onto an image
+	/// </summary>
+	/// <param name="Area">Area on the image to fill with the barcode</param>
+	/// <param name="Code">Barcode value to encode</param>
+	/// <param name="DisplayNumber">If false, the code will not be visible to the user</param>
+	/// <param name="FontSize">Size in points of the displayed code</param>
+	public void WriteBarcode(Rectangle Area, string Code, bool DisplayNumber, float FontSize)
+	{
+		selmelinBarcodeDefCode128Collection table = selmelinBarcodeDefCode128Collection.GlobalInstance;
+		selmelinBarcodeDefCode128[] symbols = new selmelinBarcodeDefCode128[Code.Length + 3];
+		int check = selmelinBarcodeDefCode128.StartBValue;
+		symbols[0] = table.get_ItemByValue(selmelinBarcodeDefCode128.StartBValue);
+		for (int i = 0; i < Code.Length; i++)
+		{
+			symbols[i + 1] = table[Code[i].ToString()];
+			if (symbols[i + 1] == null || symbols[i + 1].Value > 95)
+			{
+				throw new ArgumentException("Code 128 B has no symbol for '" + Code[i] + "'", "Code");
+			}
+			check += (i + 1) * symbols[i + 1].Value;
+		}
+		symbols[Code.Length + 1] = table.get_ItemByValue(check % 103);
+		symbols[Code.Length + 2] = table.get_ItemByValue(selmelinBarcodeDefCode128.StopValue);
+		// 11 modules a symbol, the final 2-module bar, and 10 modules of quiet zone on each side.
+		int modules = symbols.Length * 11 + 2 + 20;
+		int moduleWidth = Area.Width / modules;
+		if (moduleWidth < 1)
+		{
+			throw new ArgumentException("The area is too narrow for " + modules + " modules", "Area");
+		}
+		Font font = null;
+		int textHeight = 0;
+		if (DisplayNumber)
+		{
+			font = new Font(FontFamily.GenericSansSerif, FontSize);
+			textHeight = (int)Math.Ceiling(font.GetHeight(cBmp.VerticalResolution));
+		}
+		int barHeight = Area.Height - textHeight;
+		FillRectangle(0xFFFFFF, Area);
+		int x = Area.X + (Area.Width - (modules - 20) * moduleWidth) / 2;
+		for (int i = 0; i < symbols.Length; i++)
+		{
+			for (int bar = 0; bar < 6; bar++)
+			{
+				int width = symbols[i].get_BarWidth(bar) * moduleWidth;
+				if (bar % 2 == 0)
+				{
+					FillRectangle(0, new Rectangle(x, Area.Y, width, barHeight));
+				}
+				x += width;
+			}
+		}
+		FillRectangle(0, new Rectangle(x, Area.Y, 2 * moduleWidth, barHeight));
+		if (DisplayNumber)
+		{
+			using (Bitmap text = new Bitmap(Area.Width, textHeight, PixelFormat.Format32bppArgb))
+			{
+				text.SetResolution(cBmp.HorizontalResolution, cBmp.VerticalResolution);
+				using (Graphics g = Graphics.FromImage(text))
+				{
+					StringFormat format = new StringFormat();
+					format.Alignment = StringAlignment.Center;
+					g.Clear(Color.White);
+					// One bit per pixel, so the text stays black on 1bpp images too.
+					g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
+					g.DrawString(Code, font, Brushes.Black, new RectangleF(0, 0, Area.Width, textHeight), format);
+				}
+				CopyFrom(text, Area.X, Area.Y + barHeight, Area.Width, textHeight);
+			}
+			font.Dispose();
+		}
+	}
+
+	/// <summary>
 	/// Get the Windows hbitmap object for this bitmap.
 	/// Remember to call DeleteObject on the hbitmap when you are done!
 	/// </summary>
 	public IntPtr GetHbitmap()
 	{
-		IntPtr hbitmap = cBmp.GetHbitmap();
-		// Converting through ToInt32 keeps only the low 32 bits of the handle.
-		return (IntPtr)hbitmap.ToInt32();
+		return cBmp.GetHbitmap();
 	}
 
 	/// <summary>
@@ -530,6 +797,84 @@ public partial class selmelinBitmap : IDisposable
 	}
 
 	/// <summary>
+	/// Read one pixel as ARGB: 32bpp as stored, 8bpp through the palette, 1bpp white for a set bit
+	/// and black for a clear one.
+	/// </summary>
+	public unsafe int GetPixel(int x, int y)
+	{
+		Access();
+		try
+		{
+			switch (cBmpData.PixelFormat)
+			{
+			case PixelFormat.Format32bppArgb:
+				return *(int*)(cBmpStride * y + pBits + x * 4);
+			case PixelFormat.Format8bppIndexed:
+				return ColorTable[*(cBmpStride * y + pBits + x)].ToArgb();
+			default:
+				return (FastGetPixel1bpp(x, y) != 0) ? unchecked((int)0xFFFFFFFF) : unchecked((int)0xFF000000);
+			}
+		}
+		finally
+		{
+			Release();
+		}
+	}
+
+	/// <summary>
+	/// Write one pixel
+	/// </summary>
+	/// <param name="Color">0xRRGGBB, written opaque; 8bpp images take its grey level, 1bpp images
+	/// are black only for 0</param>
+	public unsafe void SetPixel(int x, int y, int Color)
+	{
+		Access();
+		try
+		{
+			switch (cBmpData.PixelFormat)
+			{
+			case PixelFormat.Format32bppArgb:
+				*(int*)(cBmpStride * y + pBits + x * 4) = Color | unchecked((int)0xFF000000);
+				break;
+			case PixelFormat.Format8bppIndexed:
+				*(cBmpStride * y + pBits + x) = (byte)(int)(((Color >> 8) & 0xFF) * 0.587 + ((Color >> 16) & 0xFF) * 0.299 + (Color & 0xFF) * 0.114);
+				break;
+			default:
+				byte* ptr = cBmpStride * y + pBits + x / 8;
+				byte mask = (byte)(128 >> x % 8);
+				*ptr = (byte)((Color == 0) ? (*ptr & ~mask) : (*ptr | mask));
+				break;
+			}
+		}
+		finally
+		{
+			Release();
+		}
+	}
+
+	private unsafe void FillRectangle1bpp(int Color, Rectangle r)
+	{
+		Access();
+		try
+		{
+			for (int y = r.Top; y < r.Bottom; y++)
+			{
+				byte* row = cBmpStride * y + pBits;
+				for (int x = r.Left; x < r.Right; x++)
+				{
+					byte mask = (byte)(128 >> x % 8);
+					// As in Clear, only colour 0 is black (a clear bit).
+					row[x / 8] = (byte)((Color == 0) ? (row[x / 8] & ~mask) : (row[x / 8] | mask));
+				}
+			}
+		}
+		finally
+		{
+			Release();
+		}
+	}
+
+	/// <summary>
 	/// Fill the image with a solid colour
 	/// </summary>
 	/// <param name="Color">The colour to fill with</param>
@@ -617,6 +962,137 @@ public partial class selmelinBitmap : IDisposable
 	}
 
 	/// <summary>
+	/// Finds the skew of the dominant dark lines with a Hough transform over the dark pixels that
+	/// have a light pixel below them, for angles of -15 to 15 degrees in steps of 0.1. The angle
+	/// is positive when the lines fall to the right; 0 when they are level.
+	/// </summary>
+	private double GetDeskewAngle()
+	{
+		const int Steps = 301;
+		int width = Width;
+		int height = Height;
+		int dCount = height + 2 * width;
+		int[,] hough = new int[Steps, dCount];
+		double[] sin = new double[Steps];
+		double[] cos = new double[Steps];
+		for (int a = 0; a < Steps; a++)
+		{
+			double alpha = (a - Steps / 2) * 0.1 * Math.PI / 180.0;
+			sin[a] = Math.Sin(alpha);
+			cos[a] = Math.Cos(alpha);
+		}
+		Access();
+		try
+		{
+			for (int y = 0; y < height - 1; y++)
+			{
+				for (int x = 0; x < width; x++)
+				{
+					if (GetPixel1bpp(x, y) == 0 && GetPixel1bpp(x, y + 1) != 0)
+					{
+						for (int a = 0; a < Steps; a++)
+						{
+							// Distance of the line through x, y at this angle, shifted to stay positive.
+							int d = (int)Math.Round(y * cos[a] - x * sin[a]) + width;
+							hough[a, d]++;
+						}
+					}
+				}
+			}
+		}
+		finally
+		{
+			Release();
+		}
+		// The strongest cells, up to 20, that reach three quarters of the best count.
+		gmHougLine[] lines = new gmHougLine[20];
+		int nLines = 0;
+		for (int a = 0; a < Steps; a++)
+		{
+			for (int d = 0; d < dCount; d++)
+			{
+				if (hough[a, d] == 0 || (nLines == lines.Length && hough[a, d] <= lines[nLines - 1].Count))
+				{
+					continue;
+				}
+				gmHougLine line = new gmHougLine();
+				line.Count = hough[a, d];
+				line.Index = a;
+				line.Alpha = (a - Steps / 2) * 0.1;
+				line.d = d - width;
+				int pos = (nLines < lines.Length) ? nLines++ : nLines - 1;
+				while (pos > 0 && lines[pos - 1].Count < line.Count)
+				{
+					lines[pos] = lines[pos - 1];
+					pos--;
+				}
+				lines[pos] = line;
+			}
+		}
+		if (nLines == 0)
+		{
+			return 0.0;
+		}
+		double sum = 0.0;
+		int n = 0;
+		for (int i = 0; i < nLines && lines[i].Count * 4 >= lines[0].Count * 3; i++)
+		{
+			sum += lines[i].Alpha;
+			n++;
+		}
+		return Math.Round(sum / n, 1);
+	}
+
+	/// <summary>
+	/// Turns the image about its centre by Angle degrees against the skew that GetDeskewAngle
+	/// measures, so lines falling to the right by Angle come out level. Same size, format and
+	/// resolution; white where no source pixel lands.
+	/// </summary>
+	/// <returns>A new image</returns>
+	private selmelinBitmap Rotate(double Angle)
+	{
+		int width = Width;
+		int height = Height;
+		selmelinBitmap result = new selmelinBitmap(width, height, PixelFormat);
+		if ((PixelFormat & PixelFormat.Indexed) != 0)
+		{
+			result.cBmp.Palette = cBmp.Palette;
+		}
+		result.SetResolution(cBmp.HorizontalResolution, cBmp.VerticalResolution);
+		double sin = Math.Sin(Angle * Math.PI / 180.0);
+		double cos = Math.Cos(Angle * Math.PI / 180.0);
+		double cx = width / 2.0;
+		double cy = height / 2.0;
+		try
+		{
+			Access();
+			result.Access();
+			for (int y = 0; y < height; y++)
+			{
+				for (int x = 0; x < width; x++)
+				{
+					int sx = (int)Math.Round(cx + (x - cx) * cos - (y - cy) * sin);
+					int sy = (int)Math.Round(cy + (x - cx) * sin + (y - cy) * cos);
+					if (sx >= 0 && sy >= 0 && sx < width && sy < height)
+					{
+						result.SetPixel(x, y, GetPixel(sx, sy) & 0xFFFFFF);
+					}
+					else
+					{
+						result.SetPixel(x, y, 0xFFFFFF);
+					}
+				}
+			}
+			return result;
+		}
+		finally
+		{
+			Release();
+			result.Release();
+		}
+	}
+
+	/// <summary>
 	/// Applies the Convolution matrix and returns the updated bitmap
 	/// </summary>
 	/// <returns>A Mean removed version of the image</returns>
@@ -677,6 +1153,56 @@ public partial class selmelinBitmap : IDisposable
 	public selmelinBitmap Smooth()
 	{
 		return Smooth(1);
+	}
+
+	/// <summary>
+	/// Each RGB channel becomes the kernel's weighted sum of the 3x3 neighbourhood, divided by
+	/// Scale, plus Offset, clamped to 0..255. The one-pixel border is copied.
+	/// </summary>
+	/// <returns>A new 32bpp image</returns>
+	private selmelinBitmap ApplyConvolution(selmelinConvolutionMatrix m)
+	{
+		int width = Width;
+		int height = Height;
+		selmelinBitmap result = new selmelinBitmap(width, height, PixelFormat.Format32bppArgb);
+		result.SetResolution(cBmp.HorizontalResolution, cBmp.VerticalResolution);
+		try
+		{
+			Access();
+			result.Access();
+			for (int y = 0; y < height; y++)
+			{
+				for (int x = 0; x < width; x++)
+				{
+					if (x == 0 || y == 0 || x == width - 1 || y == height - 1)
+					{
+						result.SetPixel(x, y, GetPixel(x, y) & 0xFFFFFF);
+						continue;
+					}
+					int color = 0;
+					for (int shift = 0; shift <= 16; shift += 8)
+					{
+						double sum = 0.0;
+						for (int j = 0; j < 3; j++)
+						{
+							for (int i = 0; i < 3; i++)
+							{
+								sum += m[i, j] * ((GetPixel(x + i - 1, y + j - 1) >> shift) & 0xFF);
+							}
+						}
+						int channel = (int)(sum / m.Scale + m.Offset);
+						color |= Math.Min(255, Math.Max(0, channel)) << shift;
+					}
+					result.SetPixel(x, y, color);
+				}
+			}
+			return result;
+		}
+		finally
+		{
+			Release();
+			result.Release();
+		}
 	}
 
 	/// <summary>
@@ -943,6 +1469,38 @@ public partial class selmelinBitmap : IDisposable
 	public selmelinBitmap ConvertTo1bbpIndexed()
 	{
 		return ConvertTo1bbpIndexed(127);
+	}
+
+	/// <summary>
+	/// Converts a image to a 1bpp indexed image: black where the luminance is below Level
+	/// </summary>
+	/// <returns>A new image</returns>
+	public selmelinBitmap ConvertTo1bbpIndexed(int Level)
+	{
+		int width = Width;
+		int height = Height;
+		selmelinBitmap result = new selmelinBitmap(width, height, PixelFormat.Format1bppIndexed);
+		result.SetResolution(cBmp.HorizontalResolution, cBmp.VerticalResolution);
+		try
+		{
+			Access();
+			result.Access();
+			for (int y = 0; y < height; y++)
+			{
+				for (int x = 0; x < width; x++)
+				{
+					int pixel = GetPixel(x, y);
+					double gray = ((pixel >> 8) & 0xFF) * 0.587 + ((pixel >> 16) & 0xFF) * 0.299 + (pixel & 0xFF) * 0.114;
+					result.SetPixel(x, y, (gray < Level) ? 0 : 0xFFFFFF);
+				}
+			}
+			return result;
+		}
+		finally
+		{
+			Release();
+			result.Release();
+		}
 	}
 
 	/// <summary>

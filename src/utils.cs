@@ -1,7 +1,10 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Globalization;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace selmelin.Imaging
 {
@@ -71,6 +74,145 @@ namespace selmelin.Imaging
             }
         }
 
+        /// <summary>
+        /// The vendor's public key. A licence key is the licensee's name, ':', then the base64
+        /// RSA SHA-256 signature of that name; only the vendor's private key can make one.
+        /// </summary>
+        private const string PublicKey = "<RSAKeyValue><Modulus>zO9aZhoFRV6p92a0EhuHQnPmFkLL9TgfgrJ7HMfO+17ylo2Jn5Ofmx+B/q3EMCmFe6GDnYxx+rXhF6MBUBY5L+YHSAnsxDVH2GXjcuNZWL/ZlsDbdKZfVL4+8hFmAks9blxSqnWfzQYldGZXOFT1hn1b+U9IATI2Ierw+mbs2LYkeHT9jrh1upXur9QKGVB085ayGlTV6bTYDrP/JyHRhh1jkHKtlyJDbUQEJx9cbFF5coheC2jr+ctD7vOvOFYjxoGqomNQzhOreWwiuIoM0cgpgNd5kfPEtOLtWXD9mYEyiAsX3jwj/BXv2uvMsgqGJhVghHgMDMxwDvaPwbU+zw==</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
+
+        private const string RegistryKey = "Software\\selmelin\\Imaging";
+
+        private const int TrialDays = 30;
+
+        /// <summary>
+        /// Production only for a key that verifies against PublicKey. In trial mode the install
+        /// date comes from the registry, written there as today when it is missing, and the trial
+        /// has expired once more than TrialDays have passed since; an unreadable date counts as
+        /// expired.
+        /// </summary>
+        private static void ValidateLicense()
+        {
+            cProduction = 0;
+            int sep = (cLicense == null) ? -1 : cLicense.LastIndexOf(':');
+            if (sep > 0)
+            {
+                try
+                {
+                    using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
+                    {
+                        rsa.FromXmlString(PublicKey);
+                        if (rsa.VerifyData(Encoding.UTF8.GetBytes(cLicense.Substring(0, sep)), "SHA256", Convert.FromBase64String(cLicense.Substring(sep + 1))))
+                        {
+                            cProduction = 1;
+                        }
+                    }
+                }
+                catch (FormatException)
+                {
+                }
+            }
+            if (cProduction == 0)
+            {
+                string installDate = ReadRegistryValue("InstallDate");
+                if (installDate == null)
+                {
+                    cInstallDate = DateTime.Today;
+                    WriteRegistryValue("InstallDate", cInstallDate.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
+                    cExpired = 0;
+                }
+                else if (DateTime.TryParseExact(installDate, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out cInstallDate))
+                {
+                    cExpired = ((DateTime.Today - cInstallDate).TotalDays > TrialDays) ? 1 : 0;
+                }
+                else
+                {
+                    cExpired = 1;
+                }
+            }
+        }
+
+        private static string ReadLicenseFromRegistry()
+        {
+            return ReadRegistryValue("License");
+        }
+
+        /// <summary>
+        /// A REG_SZ value of HKEY_CURRENT_USER\Software\selmelin\Imaging; null when the key or
+        /// the value is missing.
+        /// </summary>
+        private static unsafe string ReadRegistryValue(string Name)
+        {
+            HKEY__* key = null;
+            SC keyName;
+            SC valueName;
+            uint type = 0;
+            uint size = 0;
+            string result = null;
+            Module.nc(&keyName, RegistryKey);
+            Module.nc(&valueName, Name);
+            try
+            {
+                if (Module.RegOpenKeyA(HKEY_CURRENT_USER, keyName.p, &key) != 0)
+                {
+                    return null;
+                }
+                if (Module.RegQueryValueExA(key, valueName.p, null, &type, null, &size) == 0 && type == 1)
+                {
+                    byte[] data = new byte[size + 1];
+                    fixed (byte* p = data)
+                    {
+                        if (Module.RegQueryValueExA(key, valueName.p, null, &type, p, &size) == 0)
+                        {
+                            result = new string((sbyte*)p);
+                        }
+                    }
+                }
+                Module.RegCloseKey(key);
+            }
+            finally
+            {
+                Module.nd(&valueName);
+                Module.nd(&keyName);
+            }
+            return result;
+        }
+
+        private static unsafe void WriteRegistryValue(string Name, string Value)
+        {
+            HKEY__* key = null;
+            SC keyName;
+            SC valueName;
+            SC data;
+            Module.nc(&keyName, RegistryKey);
+            Module.nc(&valueName, Name);
+            Module.nc(&data, Value);
+            try
+            {
+                if (Module.RegCreateKeyA(HKEY_CURRENT_USER, keyName.p, &key) == 0)
+                {
+                    Module.RegSetValueExA(key, valueName.p, 0, 1, (byte*)data.p, Module.strlen(data.p) + 1);
+                    Module.RegCloseKey(key);
+                }
+            }
+            finally
+            {
+                Module.nd(&data);
+                Module.nd(&valueName);
+                Module.nd(&keyName);
+            }
+        }
+
+        /// <summary>
+        /// The predefined handle, sign-extended as Windows defines it.
+        /// </summary>
+        private static unsafe HKEY__* HKEY_CURRENT_USER
+        {
+            get
+            {
+                return (HKEY__*)new IntPtr(unchecked((int)0x80000001)).ToPointer();
+            }
+        }
+
         private selmelinLicense()
         {
         }
@@ -115,6 +257,107 @@ namespace selmelin.Imaging
 
         private selmelinConvolutionMatrix()
         {
+        }
+
+        /// <summary>
+        /// Weight of the neighbour at column x and row y of the 3x3 kernel, 1,1 being the centre.
+        /// </summary>
+        public double this[int x, int y]
+        {
+            get
+            {
+                return cMatrix[y, x];
+            }
+        }
+
+        private static selmelinConvolutionMatrix Create(double[,] Matrix, double Scale, double Offset)
+        {
+            selmelinConvolutionMatrix m = new selmelinConvolutionMatrix();
+            m.cMatrix = Matrix;
+            m.cScale = Scale;
+            m.cOffset = Offset;
+            return m;
+        }
+
+        /// <summary>
+        /// All ones with the centre weighted Weight, so Smooth(1) is the plain 3x3 mean.
+        /// </summary>
+        public static selmelinConvolutionMatrix CreateSmooth(int Weight)
+        {
+            return Create(new double[,] { { 1, 1, 1 }, { 1, Weight, 1 }, { 1, 1, 1 } }, Weight + 8, 0);
+        }
+
+        public static selmelinConvolutionMatrix CreateGaussianBlur()
+        {
+            return Create(new double[,] { { 1, 2, 1 }, { 2, 4, 2 }, { 1, 2, 1 } }, 16, 0);
+        }
+
+        public static selmelinConvolutionMatrix CreateMeanRemoval()
+        {
+            return Create(new double[,] { { -1, -1, -1 }, { -1, 9, -1 }, { -1, -1, -1 } }, 1, 0);
+        }
+
+        public static selmelinConvolutionMatrix CreateSharpen()
+        {
+            return Create(new double[,] { { 0, -2, 0 }, { -2, 11, -2 }, { 0, -2, 0 } }, 3, 0);
+        }
+
+        public static selmelinConvolutionMatrix CreateEmboss()
+        {
+            return Create(new double[,] { { -1, 0, -1 }, { 0, 4, 0 }, { -1, 0, -1 } }, 1, 127);
+        }
+
+        public static selmelinConvolutionMatrix CreateEdgeDetect()
+        {
+            return Create(new double[,] { { 1, 1, 1 }, { 0, 0, 0 }, { -1, -1, -1 } }, 1, 127);
+        }
+    }
+
+    /// <summary>
+    /// Gamma lookup tables of the three colour channels. The default indexer is blue.
+    /// </summary>
+    internal class selmelinGammaMatrix
+    {
+        private byte[] cRed;
+        private byte[] cGreen;
+        private byte[] cBlue;
+
+        public selmelinGammaMatrix(double red, double green, double blue)
+        {
+            cRed = CreateTable(red);
+            cGreen = CreateTable(green);
+            cBlue = CreateTable(blue);
+        }
+
+        /// <summary>
+        /// For example gamma 2 maps 64 to 128 and gamma 0.5 maps 64 to 16.
+        /// </summary>
+        private static byte[] CreateTable(double gamma)
+        {
+            byte[] table = new byte[256];
+            for (int i = 0; i < 256; i++)
+            {
+                table[i] = (byte)Math.Min(255, (int)(255.0 * Math.Pow(i / 255.0, 1.0 / gamma) + 0.5));
+            }
+            return table;
+        }
+
+        public byte this[byte Index]
+        {
+            get
+            {
+                return cBlue[Index];
+            }
+        }
+
+        public byte get_G(byte Index)
+        {
+            return cGreen[Index];
+        }
+
+        public byte get_R(byte Index)
+        {
+            return cRed[Index];
         }
     }
 

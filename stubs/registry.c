@@ -1,0 +1,184 @@
+/*
+ * Stand-in for the Windows registry (Advapi32.dll), for running selmelin.Imaging under Mono on
+ * Linux. It holds exactly the five functions the licence calls: RegOpenKeyA, RegCreateKeyA,
+ * RegQueryValueExA, RegSetValueExA and RegCloseKey, for REG_SZ values only.
+ *
+ * Keys are folders and values are files holding the string, under the folder named by the
+ * environment variable SELMELIN_REGISTRY (default: ~/.selmelin-registry). The predefined root
+ * keys are the folders HKEY_CLASSES_ROOT, HKEY_CURRENT_USER, HKEY_LOCAL_MACHINE and HKEY_USERS.
+ * A key handle is the folder's path, allocated with malloc.
+ */
+#include <errno.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <sys/stat.h>
+
+#define ERROR_SUCCESS 0
+#define ERROR_FILE_NOT_FOUND 2
+#define ERROR_ACCESS_DENIED 5
+#define ERROR_INVALID_HANDLE 6
+#define ERROR_INVALID_PARAMETER 87
+#define ERROR_MORE_DATA 234
+#define REG_SZ 1
+
+static const char *root_name(uintptr_t key)
+{
+	switch ((uint32_t)key) {
+	case 0x80000000u: return "HKEY_CLASSES_ROOT";
+	case 0x80000001u: return "HKEY_CURRENT_USER";
+	case 0x80000002u: return "HKEY_LOCAL_MACHINE";
+	case 0x80000003u: return "HKEY_USERS";
+	default: return NULL;
+	}
+}
+
+/* The folder of key (a root or an open key) and sub (backslashes as separators); malloc'ed. */
+static char *key_path(void *key, const char *sub)
+{
+	const char *root = root_name((uintptr_t)key);
+	const char *base = getenv("SELMELIN_REGISTRY");
+	char *path, *p;
+	size_t len;
+
+	if (root == NULL && key == NULL)
+		return NULL;
+	len = (base ? strlen(base) : strlen(getenv("HOME") ? getenv("HOME") : ".") + 20) + strlen(root ? root : (char *)key) + (sub ? strlen(sub) : 0) + 3;
+	path = malloc(len);
+	if (path == NULL)
+		return NULL;
+	if (root == NULL)
+		snprintf(path, len, "%s", (char *)key);
+	else if (base != NULL)
+		snprintf(path, len, "%s/%s", base, root);
+	else
+		snprintf(path, len, "%s/.selmelin-registry/%s", getenv("HOME") ? getenv("HOME") : ".", root);
+	if (sub != NULL && *sub != '\0') {
+		p = path + strlen(path);
+		snprintf(p, len - (p - path), "/%s", sub);
+		for (; *p; p++)
+			if (*p == '\\')
+				*p = '/';
+	}
+	return path;
+}
+
+static int make_dirs(char *path)
+{
+	char *p;
+	for (p = path + 1; *p; p++) {
+		if (*p == '/') {
+			*p = '\0';
+			if (mkdir(path, 0700) != 0 && errno != EEXIST) {
+				*p = '/';
+				return -1;
+			}
+			*p = '/';
+		}
+	}
+	return (mkdir(path, 0700) != 0 && errno != EEXIST) ? -1 : 0;
+}
+
+static int open_key(void *key, const char *sub, void **result, int create)
+{
+	struct stat st;
+	char *path = key_path(key, sub);
+
+	if (path == NULL || result == NULL) {
+		free(path);
+		return ERROR_INVALID_HANDLE;
+	}
+	if (create && make_dirs(path) != 0) {
+		free(path);
+		return ERROR_ACCESS_DENIED;
+	}
+	if (stat(path, &st) != 0 || !S_ISDIR(st.st_mode)) {
+		free(path);
+		return ERROR_FILE_NOT_FOUND;
+	}
+	*result = path;
+	return ERROR_SUCCESS;
+}
+
+int RegOpenKeyA(void *key, const char *sub, void **result)
+{
+	return open_key(key, sub, result, 0);
+}
+
+int RegCreateKeyA(void *key, const char *sub, void **result)
+{
+	return open_key(key, sub, result, 1);
+}
+
+int RegCloseKey(void *key)
+{
+	if (root_name((uintptr_t)key) == NULL)
+		free(key);
+	return ERROR_SUCCESS;
+}
+
+int RegQueryValueExA(void *key, const char *name, uint32_t *reserved, uint32_t *type, unsigned char *data, uint32_t *size)
+{
+	char *path = key_path(key, NULL);
+	char *file;
+	FILE *f;
+	long len;
+	int rc = ERROR_SUCCESS;
+
+	(void)reserved;
+	if (path == NULL)
+		return ERROR_INVALID_HANDLE;
+	file = malloc(strlen(path) + strlen(name ? name : "") + 2);
+	sprintf(file, "%s/%s", path, name ? name : "");
+	free(path);
+	f = fopen(file, "rb");
+	free(file);
+	if (f == NULL)
+		return ERROR_FILE_NOT_FOUND;
+	fseek(f, 0, SEEK_END);
+	len = ftell(f);
+	fseek(f, 0, SEEK_SET);
+	if (type != NULL)
+		*type = REG_SZ;
+	if (data != NULL) {
+		if (size == NULL || *size < (uint32_t)len + 1)
+			rc = ERROR_MORE_DATA;
+		else if (fread(data, 1, len, f) != (size_t)len)
+			rc = ERROR_ACCESS_DENIED;
+		else
+			data[len] = '\0';
+	}
+	if (size != NULL)
+		*size = (uint32_t)len + 1;
+	fclose(f);
+	return rc;
+}
+
+int RegSetValueExA(void *key, const char *name, uint32_t reserved, uint32_t type, const unsigned char *data, uint32_t size)
+{
+	char *path = key_path(key, NULL);
+	char *file;
+	FILE *f;
+
+	(void)reserved;
+	if (path == NULL)
+		return ERROR_INVALID_HANDLE;
+	if (type != REG_SZ) {
+		free(path);
+		return ERROR_INVALID_PARAMETER;
+	}
+	/* The terminating zero is not stored. */
+	while (size > 0 && data[size - 1] == '\0')
+		size--;
+	file = malloc(strlen(path) + strlen(name ? name : "") + 2);
+	sprintf(file, "%s/%s", path, name ? name : "");
+	free(path);
+	f = fopen(file, "wb");
+	free(file);
+	if (f == NULL)
+		return ERROR_ACCESS_DENIED;
+	fwrite(data, 1, size, f);
+	fclose(f);
+	return ERROR_SUCCESS;
+}
