@@ -109,7 +109,7 @@ public partial class selmelinBitmap : IDisposable
 		if (Copy != 0)
 		{
 			cBmp = bmp.Clone(new Rectangle(0, 0, bmp.Width, bmp.Height), bmp.PixelFormat);
-			cBmp.SetResolution(bmp.HorizontalResolution, bmp.VerticalResolution);
+			SetResolution(bmp.HorizontalResolution, bmp.VerticalResolution);
 		}
 		else
 		{

@@ -83,4 +83,100 @@ public class Code128ReadTests
 			Assert.InRange(r.Y, 20, 99);
 		}
 	}
+
+	static selmelinBarcodeInfoCollection ReadPage(string widths, Action<selmelinBarcodeReaderParameter> set = null)
+	{
+		int right;
+		return Draw.Read(new selmelinBitmap(Page(widths, out right)), selmelinBarcodeType.Code128, set);
+	}
+
+	[Fact]
+	public void ReadsSetCAndSwitchesOfSet()
+	{
+		Assert.Equal(new[] { "0123456789" }, Draw.Texts(ReadPage(Symbols(new[] { 105, 1, 23, 45, 67, 89 }))));
+		Assert.Equal(new[] { "AB1234" }, Draw.Texts(ReadPage(Symbols(new[] { 104, 33, 34, 99, 12, 34 }))));
+		// Start A, then shift 98 takes one symbol from set B: 'a' is 65 there.
+		Assert.Equal(new[] { "AaB" }, Draw.Texts(ReadPage(Symbols(new[] { 103, 33, 98, 65, 34 }))));
+	}
+
+	[Fact]
+	public void ReadsEachBarcodeOfAPageAndNoneOfABlankOne()
+	{
+		Bitmap page = Draw.Page(500, 300);
+		Draw.Modules(page, Symbols(SetB("ABOVE")), 40, 20, 2, 80);
+		Draw.Modules(page, Symbols(SetB("BELOW")), 60, 160, 3, 80);
+		Assert.Equal(new[] { "ABOVE", "BELOW" }, Draw.Texts(Draw.Read(new selmelinBitmap(page), selmelinBarcodeType.Code128)));
+		Assert.Equal(0, Draw.Read(new selmelinBitmap(Draw.Page(300, 100)), selmelinBarcodeType.Code128).Count);
+	}
+
+	[Fact]
+	public void AWrongCheckSymbolIsDroppedUnlessTheCheckIsIgnored()
+	{
+		// The check is weighted by position: the plain sum of the values is wrong.
+		List<int> values = SetB("Hello-128");
+		int plain = 0;
+		values.ForEach(v => plain += v);
+		string widths = Symbols(values, plain % 103);
+		Assert.Equal(0, ReadPage(widths).Count);
+		selmelinBarcodeInfoCollection found = ReadPage(widths, p => p.IgnoreCheckSum = 1);
+		Assert.Equal(1, found.Count);
+		Assert.Equal("Hello-128", found[0].Text);
+		Assert.Equal(0, found[0].CheckSumValid);
+	}
+
+	[Fact]
+	public void NeedsStartAndStopAndKnownSymbols()
+	{
+		string good = Symbols(SetB("Hello"));
+		// No stop symbol and final bar.
+		Assert.Equal(0, ReadPage(good.Substring(0, good.Length - 7), p => p.IgnoreCheckSum = 1).Count);
+		// A data symbol where the start belongs.
+		Assert.Equal(0, ReadPage(good.Substring(6), p => p.IgnoreCheckSum = 1).Count);
+		// A bar pattern of no Code 128 symbol in place of the 'e'.
+		Assert.Equal(0, ReadPage(good.Substring(0, 12) + "511111" + good.Substring(18), p => p.IgnoreCheckSum = 1).Count);
+	}
+
+	[Fact]
+	public void HonoursTheParameter()
+	{
+		Bitmap page = Draw.Page(700, 120);
+		Draw.Modules(page, Symbols(SetB("LEFT")), 20, 20, 2, 80);
+		Draw.Modules(page, Symbols(SetB("RIGHT")), 360, 20, 2, 80);
+		selmelinBitmap bmp = new selmelinBitmap(page);
+		Assert.Equal(0, Draw.Read(bmp, selmelinBarcodeType.Code39 | selmelinBarcodeType.Code93).Count);
+		Assert.Equal(new[] { "RIGHT" }, Draw.Texts(Draw.Read(bmp, selmelinBarcodeType.Code128, p =>
+		{
+			p.ReadMode = selmelinBarcodeReadMode.ScanRect;
+			p.ScanRect = new Rectangle(340, 0, 360, 120);
+		})));
+	}
+
+	[Fact]
+	public void CheckConnectedKeepsTheBestReadingOfEachPlace()
+	{
+		// The lower rows carry a 9 in place of the 8 under the same check symbol: with the check
+		// ignored they read as a second text at the same place.
+		Bitmap page = Draw.Page(500, 120);
+		List<int> good = SetB("Hello-128");
+		List<int> bad = SetB("Hello-129");
+		Draw.Modules(page, Symbols(good), 40, 20, 2, 60);
+		Draw.Modules(page, Symbols(bad, CheckOf(good)), 40, 80, 2, 20);
+		selmelinBitmap bmp = new selmelinBitmap(page);
+		Assert.Equal(new[] { "Hello-128", "Hello-129" }, Draw.Texts(Draw.Read(bmp, selmelinBarcodeType.Code128, p =>
+		{
+			p.IgnoreCheckSum = 1;
+			p.CheckConnected = 0;
+		})));
+		Assert.Equal(new[] { "Hello-128" }, Draw.Texts(Draw.Read(bmp, selmelinBarcodeType.Code128, p => p.IgnoreCheckSum = 1)));
+	}
+
+	static int CheckOf(List<int> values)
+	{
+		int sum = values[0];
+		for (int i = 1; i < values.Count; i++)
+		{
+			sum += i * values[i];
+		}
+		return sum % 103;
+	}
 }
