@@ -359,7 +359,8 @@ internal class Module
             for (num = 0; num < arrBarcodes.Count; num++)
             {
                 line3 = (ScanLine)arrBarcodes[num];
-                num2 = Convert.ToDouble(GetBlackCount(bmp, line3.r.Y - 1, line3.r.Left, line3.r.Right)) / Convert.ToDouble(line3.r.Width);
+                // A line on the top row has no row above it to compare with, and stays.
+                num2 = (line3.r.Y < 1) ? 1.0 : Convert.ToDouble(GetBlackCount(bmp, line3.r.Y - 1, line3.r.Left, line3.r.Right)) / Convert.ToDouble(line3.r.Width);
                 // Moves the top edge up while fewer than 10 % of the columns change against the
                 // row below. For example, a width of 200 needs 20 changes to stop. Y never goes
                 // below 1, so row Y-1 stays valid.

@@ -544,12 +544,27 @@ public partial class selmelinBitmap : IDisposable
 		{
 			throw new ArgumentException("The area is too narrow for " + modules + " modules", "Area");
 		}
-		Font font = null;
+		// The text is drawn first into a temporary image of the area, so its height is known
+		// before the bars are.
+		selmelinBitmap text = null;
 		int textHeight = 0;
 		if (DisplayNumber)
 		{
-			font = new Font(FontFamily.GenericSansSerif, FontSize);
-			textHeight = (int)Math.Ceiling(font.GetHeight(cBmp.VerticalResolution));
+			text = new selmelinBitmap(Area.Width, Area.Height, PixelFormat.Format32bppArgb);
+			text.SetResolution(HorizontalResolution, VerticalResolution);
+			using (Graphics g = Graphics.FromImage(text.Image))
+			using (Font font = new Font(FontFamily.GenericSansSerif, FontSize))
+			{
+				StringFormat format = new StringFormat();
+				format.Alignment = StringAlignment.Center;
+				textHeight = Math.Min(Area.Height, (int)Math.Ceiling(font.GetHeight(g)));
+				g.Clear(Color.White);
+				g.DrawString(Code, font, Brushes.Black, new RectangleF(0, 0, Area.Width, textHeight), format);
+			}
+			// Black and white only, so the text shows on 1bpp images too.
+			selmelinBitmap smooth = text;
+			text = smooth.ConvertTo1bbpIndexed();
+			smooth.Dispose();
 		}
 		int barHeight = Area.Height - textHeight;
 		FillRectangle(0xFFFFFF, Area);
@@ -567,23 +582,10 @@ public partial class selmelinBitmap : IDisposable
 			}
 		}
 		FillRectangle(0, new Rectangle(x, Area.Y, 2 * moduleWidth, barHeight));
-		if (DisplayNumber)
+		if (text != null)
 		{
-			using (Bitmap text = new Bitmap(Area.Width, textHeight, PixelFormat.Format32bppArgb))
-			{
-				text.SetResolution(cBmp.HorizontalResolution, cBmp.VerticalResolution);
-				using (Graphics g = Graphics.FromImage(text))
-				{
-					StringFormat format = new StringFormat();
-					format.Alignment = StringAlignment.Center;
-					g.Clear(Color.White);
-					// One bit per pixel, so the text stays black on 1bpp images too.
-					g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.SingleBitPerPixelGridFit;
-					g.DrawString(Code, font, Brushes.Black, new RectangleF(0, 0, Area.Width, textHeight), format);
-				}
-				CopyFrom(text, Area.X, Area.Y + barHeight, Area.Width, textHeight);
-			}
-			font.Dispose();
+			CopyFrom(text, Area.X, Area.Y + barHeight, Area.Width, textHeight, 0, 0);
+			text.Dispose();
 		}
 	}
 
