@@ -40,7 +40,9 @@ namespace selmelin.Imaging
 		/// <summary>
 		/// Index 0 and the last index hold start and stop, and fewer than four symbols never pass.
 		/// Weights 1, 2, 3 run leftward from the symbol before the check: data 1 then 2 give 2*1 +
-		/// 1*2 = 4, so the check must be 4.
+		/// 1*2 = 4, so the check must be 4. Up to 13 symbols there is one check, C, with weights
+		/// cycling 1 to 10; above, C is followed by K, weighted 1 to 9 over the data and C. Both
+		/// are taken mod 11: "123-4567-89" carries C = 2 and K = 3.
 		/// </summary>
 		public override int ValidateCheckSum(int[] _Value, int nBarValue)
 		{
@@ -56,20 +58,21 @@ namespace selmelin.Imaging
 				CheckSum1 = 0;
 
 				int Faktor = 1;
+				int MaxFaktor = (nBarValue <= 13) ? 10 : 9;
 				I = nBarValue-3;
 				if (1 <= I)
 					do  // base 0
 					{
 						CheckSum1 = _Value[I] * Faktor + CheckSum1;
-						Faktor = Faktor+1;
+						Faktor = Faktor % MaxFaktor + 1;
 						I = I-1;
 					}
 					while (I >= 1);
 				
 				bool isOne;
-				// Above 13 symbols two checks come before the stop. The last check is the weighted
-				// sum mod 9 over everything before it, the other check included. That other check
-				// is the weighted data sum mod 11.
+				// Above 13 symbols two checks come before the stop. The last check, K, is the
+				// weighted sum mod 11 over everything before it, the other check included. That
+				// other check, C, is the weighted data sum mod 11.
 				if (nBarValue <= 13)
 				{
 					isOne = (CheckSum1 % StartValue == _Value[nBarValue-2])?true:false;
@@ -77,7 +80,7 @@ namespace selmelin.Imaging
 				}
 				else
 				{
-					if (CheckSum1 % 9 != _Value[nBarValue-2])
+					if (CheckSum1 % StartValue != _Value[nBarValue-2])
 					{
 						return(0);
 					}
@@ -92,7 +95,7 @@ namespace selmelin.Imaging
 							do  // base 0
 							{
 								CheckSum1 = _Value[I] * Faktor + CheckSum1;
-								Faktor = Faktor+1;
+								Faktor = Faktor % 10 + 1;
 								I = I-1;
 							} while (I >= 1);
 						}
