@@ -5,6 +5,9 @@ using System.Drawing.Imaging;
 using System.IO;
 using selmelin.Imaging;
 
+// The registry folder and the licence state are the process's own: one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace System.Runtime.CompilerServices
 {
 	[AttributeUsage(AttributeTargets.Method)]
