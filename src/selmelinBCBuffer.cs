@@ -6,6 +6,10 @@ namespace selmelin.Imaging
 	{
 		public const int MaxBarValue = 100;
 		public const int MaxBarValueCount = 10;
+		/// <summary>
+		/// The most combinations of candidates Decode checks
+		/// </summary>
+		public const int MaxCombinations = 1024;
 
 		public int IgnoreCheckSum;
 
@@ -95,21 +99,28 @@ namespace selmelin.Imaging
 		}
 
 		/// <summary>
-		/// Decodes the first combination whose check sum passes (CheckSumValid 1). Without one the
+		/// Decodes the first combination, of the first MaxCombinations, whose check sum passes
+		/// (CheckSumValid 1). Without one the
 		/// first combination is decoded with CheckSumValid 0 when IgnoreCheckSum is set, or -1 when
 		/// the symbology's check is optional; else there is no barcode (null).
 		/// </summary>
 		public _selmelinBarcodeInfo Decode()
 		{
 			int Valid = 0;
+			int Tried = 0;
 			_selmelinBarcodeInfo Result;
 
 			MoveFirst();
 			do
 			{
 				Valid = BarcodeDef.ValidateCheckSum(BarValue, nBarValue);
+				Tried++;
 			}
-			while (Valid == 0 && MoveNext() != 0);
+			while (Valid == 0 && Tried < MaxCombinations && MoveNext() != 0);
+			if (Valid == 0)
+			{
+				MoveFirst();
+			}
 			if (Valid == 0 && IgnoreCheckSum == 0)
 			{
 				if (BarcodeDef.CheckSumOptional() == 0)

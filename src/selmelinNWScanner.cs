@@ -147,17 +147,10 @@ namespace selmelin.Imaging
 		{
 			int k;
 			int c;
-			double* nSum = stackalloc double[2];
-			double* wSum = stackalloc double[2];
-			int* nCount = stackalloc int[2];
-			int* wCount = stackalloc int[2];
-			for (c = 0; c < 2; c++)
-			{
-				nSum[c] = 0;
-				wSum[c] = 0;
-				nCount[c] = 0;
-				wCount[c] = 0;
-			}
+			double[] nSum = new double[2];
+			double[] wSum = new double[2];
+			int[] nCount = new int[2];
+			int[] wCount = new int[2];
 			for (k = 0; k < Encoding.Length; k++)
 			{
 				c = cBarBlack[i + k];

@@ -39,12 +39,13 @@ static char *key_path(void *key, const char *sub)
 {
 	const char *root = root_name((uintptr_t)key);
 	const char *base = getenv("SELMELIN_REGISTRY");
+	const char *home = getenv("HOME");
 	char *path, *p;
 	size_t len;
 
 	if (root == NULL && key == NULL)
 		return NULL;
-	len = (base ? strlen(base) : strlen(getenv("HOME") ? getenv("HOME") : ".") + 20) + strlen(root ? root : (char *)key) + (sub ? strlen(sub) : 0) + 3;
+	len = strlen(base ? base : (home ? home : ".")) + strlen(root ? root : (char *)key) + (sub ? strlen(sub) : 0) + 32;
 	path = malloc(len);
 	if (path == NULL)
 		return NULL;
@@ -53,7 +54,7 @@ static char *key_path(void *key, const char *sub)
 	else if (base != NULL)
 		snprintf(path, len, "%s/%s", base, root);
 	else
-		snprintf(path, len, "%s/.selmelin-registry/%s", getenv("HOME") ? getenv("HOME") : ".", root);
+		snprintf(path, len, "%s/.selmelin-registry/%s", home ? home : ".", root);
 	if (sub != NULL && *sub != '\0') {
 		p = path + strlen(path);
 		snprintf(p, len - (p - path), "/%s", sub);
@@ -62,6 +63,15 @@ static char *key_path(void *key, const char *sub)
 				*p = '/';
 	}
 	return path;
+}
+
+/* The file of value name under key, opened in mode; NULL when it cannot be. */
+static FILE *open_value(void *key, const char *name, const char *mode)
+{
+	char *path = key_path(key, name);
+	FILE *f = path ? fopen(path, mode) : NULL;
+	free(path);
+	return f;
 }
 
 static int make_dirs(char *path)
@@ -120,20 +130,11 @@ int RegCloseKey(void *key)
 
 int RegQueryValueExA(void *key, const char *name, uint32_t *reserved, uint32_t *type, unsigned char *data, uint32_t *size)
 {
-	char *path = key_path(key, NULL);
-	char *file;
-	FILE *f;
+	FILE *f = open_value(key, name ? name : "", "rb");
 	long len;
 	int rc = ERROR_SUCCESS;
 
 	(void)reserved;
-	if (path == NULL)
-		return ERROR_INVALID_HANDLE;
-	file = malloc(strlen(path) + strlen(name ? name : "") + 2);
-	sprintf(file, "%s/%s", path, name ? name : "");
-	free(path);
-	f = fopen(file, "rb");
-	free(file);
 	if (f == NULL)
 		return ERROR_FILE_NOT_FOUND;
 	fseek(f, 0, SEEK_END);
@@ -157,25 +158,15 @@ int RegQueryValueExA(void *key, const char *name, uint32_t *reserved, uint32_t *
 
 int RegSetValueExA(void *key, const char *name, uint32_t reserved, uint32_t type, const unsigned char *data, uint32_t size)
 {
-	char *path = key_path(key, NULL);
-	char *file;
 	FILE *f;
 
 	(void)reserved;
-	if (path == NULL)
-		return ERROR_INVALID_HANDLE;
-	if (type != REG_SZ) {
-		free(path);
+	if (type != REG_SZ)
 		return ERROR_INVALID_PARAMETER;
-	}
 	/* The terminating zero is not stored. */
 	while (size > 0 && data[size - 1] == '\0')
 		size--;
-	file = malloc(strlen(path) + strlen(name ? name : "") + 2);
-	sprintf(file, "%s/%s", path, name ? name : "");
-	free(path);
-	f = fopen(file, "wb");
-	free(file);
+	f = open_value(key, name ? name : "", "wb");
 	if (f == NULL)
 		return ERROR_ACCESS_DENIED;
 	fwrite(data, 1, size, f);
