@@ -6,6 +6,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using selmelin.SystemHelper;
 
 namespace selmelin.Imaging;
 
@@ -349,7 +350,7 @@ public partial class selmelinBitmap : IDisposable
 			throw new InvalidOperationException("The trial period has expired.");
 		}
 		Rectangle area = new Rectangle(0, 0, Width, Height);
-		if (param.ReadMode == selmelin.SystemHelper.selmelinBarcodeReadMode.ScanRect)
+		if (param.ReadMode == selmelinBarcodeReadMode.ScanRect)
 		{
 			area.Intersect(param.ScanRect);
 		}
