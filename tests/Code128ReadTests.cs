@@ -31,14 +31,12 @@ public class Code128ReadTests
 	/// </summary>
 	public static string Symbols(IList<int> values, int check = -1)
 	{
-		int sum = values[0];
 		string widths = "";
-		for (int i = 0; i < values.Count; i++)
+		foreach (int v in values)
 		{
-			sum += i * values[i];
-			widths += Widths(values[i]);
+			widths += Widths(v);
 		}
-		return widths + Widths(check >= 0 ? check : sum % 103) + Widths(106) + "2";
+		return widths + Widths(check >= 0 ? check : CheckOf(values)) + Widths(106) + "2";
 	}
 
 	public static List<int> SetB(string text)
@@ -170,7 +168,7 @@ public class Code128ReadTests
 		Assert.Equal(new[] { "Hello-128" }, Draw.Texts(Draw.Read(bmp, selmelinBarcodeType.Code128, p => p.IgnoreCheckSum = 1)));
 	}
 
-	static int CheckOf(List<int> values)
+	static int CheckOf(IList<int> values)
 	{
 		int sum = values[0];
 		for (int i = 1; i < values.Count; i++)
