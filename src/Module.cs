@@ -336,9 +336,9 @@ internal class Module
             rectangle3 = line.r;
             rectangle3.Inflate(2, 2);
             // Consecutive lines merge when the next one lies within 2 pixels of the current one
-            // and has the same code. rOrig follows the union so SelectBarcode keeps every merged
-            // location.
-            if ((rectangle3.Contains(line2.r) && (string.Compare(line2.Code, line.Code) == 0)) && (((selmelinBarcodeInfo)line2.bi).BarcodeType == line2.BarcodeType))
+            // and has the same code and type. rOrig follows the union so SelectBarcode keeps every
+            // merged location.
+            if ((rectangle3.Contains(line2.r) && (string.Compare(line2.Code, line.Code) == 0)) && (((selmelinBarcodeInfo)line.bi).BarcodeType == line2.BarcodeType))
             {
                 rectangle4 = Rectangle.Union(line.r, line2.r);
                 line.r = rectangle4;
@@ -394,6 +394,7 @@ internal class Module
                 infos.Add(SelectBarcode(arrBarcodeInfo));
                 arrBarcodeInfo = new ArrayList();
                 arrBarcodeInfo.Add(line4);
+                line3 = line4;
             }
         }
         // The final group is flushed. Each group is non-empty, so SelectBarcode never returns null
@@ -544,7 +545,7 @@ internal class Module
         HDC__* dc = CreateCompatibleDC(null);
         int w = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 8);
         int h = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 10);
-        HBITMAP__* bmp = CreateCompatibleBitmap(dc, w, h);
+        HBITMAP__* bmp = CreateCompatibleBitmap(*((HDC__**)(((IntPtr)b) + 0x1c)), w, h);
         HBITMAP__* old = (HBITMAP__*)SelectObject(dc, (void*)bmp);
         BitBlt(dc, 0, 0, w, h, *((HDC__**)(((IntPtr)b) + 0x1c)), 0, 0, 0xcc0020);
         SelectObject(dc, (void*)old);

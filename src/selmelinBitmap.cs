@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Net;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
@@ -648,16 +649,22 @@ public partial class selmelinBitmap : IDisposable
 	public void Print(selmelinPrintParameter args)
 	{
 		selmelinPrint printer = new selmelinPrint();
-		printer.OpenPrinterA(args.PrinterName);
-		printer.SetDocumentProperties(args.Copies, args.PaperSource);
-		printer.CreateHDCFromPrinter();
-		printer.StartDocA();
-		printer.StartPage();
-		printer.Print(this);
-		printer.EndPage();
-		printer.EndDoc();
-		// Dispose is reached only if every printer step succeeds; an exception skips it.
-		printer.Dispose();
+		try
+		{
+			printer.OpenPrinterA(args.PrinterName);
+			printer.SetDocumentProperties(args.Copies, args.PaperSource);
+			printer.CreateHDCFromPrinter();
+			printer.StartDocA();
+			printer.StartPage();
+			printer.Print(this);
+			printer.EndPage();
+			printer.EndDoc();
+		}
+		finally
+		{
+			// Dispose runs in finally, so a failed printer step releases the handles too.
+			printer.Dispose();
+		}
 	}
 
 	/// <summary>
@@ -1214,6 +1221,13 @@ public partial class selmelinBitmap : IDisposable
 	/// <returns>A new image</returns>
 	public unsafe selmelinBitmap Invert()
 	{
+		using (selmelinBitmap rgb = CopyTo32bppArgb())
+		{
+			if (rgb != null)
+			{
+				return rgb.Invert();
+			}
+		}
 		int width = Width;
 		int height = Height;
 		selmelinBitmap result = new selmelinBitmap(Width, Height, PixelFormat.Format32bppArgb);
@@ -1258,6 +1272,13 @@ public partial class selmelinBitmap : IDisposable
 	/// <returns>A new image</returns>
 	public unsafe selmelinBitmap Grayscale()
 	{
+		using (selmelinBitmap rgb = CopyTo32bppArgb())
+		{
+			if (rgb != null)
+			{
+				return rgb.Grayscale();
+			}
+		}
 		int width = Width;
 		int height = Height;
 		selmelinBitmap result = new selmelinBitmap(Width, Height, PixelFormat.Format32bppArgb);
@@ -1306,6 +1327,13 @@ public partial class selmelinBitmap : IDisposable
 	/// <returns>A new image</returns>
 	public unsafe selmelinBitmap Contrast(int Value)
 	{
+		using (selmelinBitmap rgb = CopyTo32bppArgb())
+		{
+			if (rgb != null)
+			{
+				return rgb.Contrast(Value);
+			}
+		}
 		selmelinBitmap result = new selmelinBitmap(Width, Height, PixelFormat.Format32bppArgb);
 		int width = Width;
 		int height = Height;
@@ -1378,6 +1406,13 @@ public partial class selmelinBitmap : IDisposable
 	/// <returns>A new image</returns>
 	public unsafe selmelinBitmap Brightness(int Value)
 	{
+		using (selmelinBitmap rgb = CopyTo32bppArgb())
+		{
+			if (rgb != null)
+			{
+				return rgb.Brightness(Value);
+			}
+		}
 		selmelinBitmap result = new selmelinBitmap(Width, Height, PixelFormat.Format32bppArgb);
 		int width = Width;
 		int height = Height;
@@ -1430,6 +1465,13 @@ public partial class selmelinBitmap : IDisposable
 	/// <returns>A new image</returns>
 	public unsafe selmelinBitmap Gamma(double red, double green, double blue)
 	{
+		using (selmelinBitmap rgb = CopyTo32bppArgb())
+		{
+			if (rgb != null)
+			{
+				return rgb.Gamma(red, green, blue);
+			}
+		}
 		selmelinBitmap result = new selmelinBitmap(Width, Height, PixelFormat.Format32bppArgb);
 		int width = Width;
 		int height = Height;
@@ -1590,27 +1632,25 @@ public partial class selmelinBitmap : IDisposable
 		int words = width / 32;
 		for (int offset = 0; offset < words && searchingFirst != 0; offset++)
 		{
-			// Reads four bytes at rowStart + offset, so consecutive offsets overlap by three bytes
-			// rather than stepping one 32-bit word per iteration.
-			int bits = *(int*)(rowStart + offset);
+			// Reads the row's 32-pixel word number offset with its first byte as the high byte, so
+			// bit 31 is the word's leftmost column; a clear bit is black, as in the tail below.
+			int bits = IPAddress.NetworkToHostOrder(*(int*)(rowStart + offset * 4));
 			if (bits != -1)
 			{
 				int mask = int.MinValue;
 				for (int bit = 0; bit < 32 && searchingFirst != 0; bit++)
 				{
-					if ((mask & bits) != 0)
+					if ((mask & bits) == 0)
 					{
 						searchingFirst = 0;
-						*x = offset * 8 + bit;
+						*x = offset * 32 + bit;
 					}
-					// Dividing int.MinValue by 2 keeps the sign bit set, so the mask becomes
-					// 0xC0000000 and not a single shifted bit.
-					mask /= 2;
+					mask = (int)((uint)mask >> 1);
 				}
 			}
 		}
 		// Tail columns past the last whole 32-pixel group are tested one bit at a time; a clear
-		// bit counts as black here, and y ends as the last such column.
+		// bit counts as black, and y ends as the last such column.
 		for (int col = words * 32; col < width; col++)
 		{
 			if ((*(cBmpStride * row + pBits + col / 8) & (128 >> col % 8)) == 0)
@@ -1631,18 +1671,19 @@ public partial class selmelinBitmap : IDisposable
 		int searchingLast = (*y == 0) ? 1 : 0;
 		for (int offset = words - 1; offset >= 0 && searchingLast != 0; offset--)
 		{
-			int bits = *(int*)(rowStart + offset);
+			int bits = IPAddress.NetworkToHostOrder(*(int*)(rowStart + offset * 4));
 			if (bits != -1)
 			{
-				int mask = int.MinValue;
+				// Starts at bit 0, the word's rightmost column.
+				int mask = 1;
 				for (int bit = 31; bit >= 0 && searchingLast != 0; bit--)
 				{
-					if ((mask & bits) != 0)
+					if ((mask & bits) == 0)
 					{
 						searchingLast = 0;
-						*y = offset * 8 + bit;
+						*y = offset * 32 + bit;
 					}
-					mask /= 2;
+					mask <<= 1;
 				}
 			}
 		}
@@ -1747,6 +1788,29 @@ public partial class selmelinBitmap : IDisposable
 	private void CopyFrom(Bitmap bmp, int DestX, int DestY, int Width, int Height)
 	{
 		CopyFrom(bmp, DestX, DestY, Width, Height, 0, 0);
+	}
+
+	/// <summary>
+	/// A 32bpp ARGB copy of an image that Access locks in a narrower format (8bpp or 1bpp), for
+	/// the pixel loops that step 4 bytes per pixel; null when the image is locked as 32bpp.
+	/// </summary>
+	private selmelinBitmap CopyTo32bppArgb()
+	{
+		Access();
+		try
+		{
+			if (cBmpData.PixelFormat == PixelFormat.Format32bppArgb)
+			{
+				return null;
+			}
+			selmelinBitmap copy = new selmelinBitmap(Width, Height, PixelFormat.Format32bppArgb);
+			copy.CopyFrom(this, 0, 0, Width, Height, 0, 0);
+			return copy;
+		}
+		finally
+		{
+			Release();
+		}
 	}
 
 	private unsafe int FastGetPixel1bpp(int col, int row)

@@ -154,18 +154,20 @@ public class Code128ReadTests
 	{
 		// The lower rows carry a 9 in place of the 8 under the same check symbol: with the check
 		// ignored they read as a second text at the same place.
-		Bitmap page = Draw.Page(500, 120);
+		// A barcode above them makes theirs the second place.
+		Bitmap page = Draw.Page(500, 220);
 		List<int> good = SetB("Hello-128");
 		List<int> bad = SetB("Hello-129");
-		Draw.Modules(page, Symbols(good), 40, 20, 2, 60);
-		Draw.Modules(page, Symbols(bad, CheckOf(good)), 40, 80, 2, 20);
+		Draw.Modules(page, Symbols(SetB("ABOVE")), 40, 20, 2, 60);
+		Draw.Modules(page, Symbols(good), 40, 100, 2, 60);
+		Draw.Modules(page, Symbols(bad, CheckOf(good)), 40, 160, 2, 20);
 		selmelinBitmap bmp = new selmelinBitmap(page);
-		Assert.Equal(new[] { "Hello-128", "Hello-129" }, Draw.Texts(Draw.Read(bmp, selmelinBarcodeType.Code128, p =>
+		Assert.Equal(new[] { "ABOVE", "Hello-128", "Hello-129" }, Draw.Texts(Draw.Read(bmp, selmelinBarcodeType.Code128, p =>
 		{
 			p.IgnoreCheckSum = 1;
 			p.CheckConnected = 0;
 		})));
-		Assert.Equal(new[] { "Hello-128" }, Draw.Texts(Draw.Read(bmp, selmelinBarcodeType.Code128, p => p.IgnoreCheckSum = 1)));
+		Assert.Equal(new[] { "ABOVE", "Hello-128" }, Draw.Texts(Draw.Read(bmp, selmelinBarcodeType.Code128, p => p.IgnoreCheckSum = 1)));
 	}
 
 	static int CheckOf(IList<int> values)

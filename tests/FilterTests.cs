@@ -44,6 +44,9 @@ public class FilterTests
 	{
 		selmelinBitmap bmp = Flat(0x404040).Gamma(2, 1, 0.5);
 		Assert.Equal(unchecked((int)0xFF804010), bmp.GetPixel(1, 1));
+		// From 8bpp, through the palette: the grey of 0x404040 there is 63.
+		bmp = Flat(0x404040).GrayscaleTo8bbpIndexed().Gamma(2, 1, 0.5);
+		Assert.Equal(unchecked((int)0xFF7F3F10), bmp.GetPixel(1, 1));
 	}
 
 	static selmelinBitmap Lines(double degrees)

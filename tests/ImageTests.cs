@@ -143,6 +143,12 @@ public class ImageTests
 		// Contrast 100 stretches by 4 about the middle: 32 -> 0, 96 -> 1.
 		Assert.Equal(unchecked((int)0xFF000001), bmp.Contrast(100).GetPixel(0, 0));
 		Assert.Equal(unchecked((int)0xFF2A4A6A), bmp.Brightness(10).GetPixel(0, 0));
+		// An 8bpp image is read through its palette: grey 58.
+		selmelinBitmap gray = bmp.GrayscaleTo8bbpIndexed();
+		Assert.Equal(unchecked((int)0xFFC5C5C5), gray.Invert().GetPixel(1, 1));
+		Assert.Equal(unchecked((int)0xFF3A3A3A), gray.Grayscale().GetPixel(1, 1));
+		Assert.Equal(unchecked((int)0xFF6E6E6E), gray.Contrast(-50).GetPixel(1, 1));
+		Assert.Equal(unchecked((int)0xFF444444), gray.Brightness(10).GetPixel(1, 1));
 	}
 
 	[Fact]
