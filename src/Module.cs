@@ -426,7 +426,7 @@ internal class Module
     /// is deleted, then both DCs are deleted, then the printer is closed, and finally the block at
     /// offset 4 is released with free. Zero handles are skipped.
     /// </summary>
-    public static unsafe void mv(selmelinPrintInternal* b)
+    public static unsafe void ReleasePrint(selmelinPrintInternal* b)
     {
         uint num;
         uint num2;
@@ -463,7 +463,7 @@ internal class Module
     /// When the slot at 0x2c is set, the whole printable area of the DC at 0x1c is filled with the
     /// WHITENESS raster operation before the page is started.
     /// </summary>
-    public static unsafe void my(selmelinPrintInternal* b)
+    public static unsafe void StartPrintPage(selmelinPrintInternal* b)
     {
         if (*((int*)(((IntPtr)b) + 0x2c)) != 0)
         {
@@ -479,7 +479,7 @@ internal class Module
     /// printable area it is centred; otherwise it is stretched to the full extent. Device caps 8,
     /// 10, 0x58 and 90 are HORZRES, VERTRES, LOGPIXELSX and LOGPIXELSY.
     /// </summary>
-    public static unsafe void mz(selmelinPrintInternal* b, selmelinBitmap bmp)
+    public static unsafe void PrintBitmap(selmelinPrintInternal* b, selmelinBitmap bmp)
     {
         HDC__* dcCompat;
         double num;
@@ -540,7 +540,7 @@ internal class Module
     /// pixel size divided by the physical size in millimetres (HORZSIZE and VERTSIZE, caps 4 and 6)
     /// of the DC at 0x20.
     /// </summary>
-    public static unsafe selmelinBitmap nb(selmelinPrintInternal* b)
+    public static unsafe selmelinBitmap CopyPrintPage(selmelinPrintInternal* b)
     {
         HDC__* dc = CreateCompatibleDC(null);
         int w = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 8);

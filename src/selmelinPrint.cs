@@ -134,12 +134,12 @@ namespace selmelin.Imaging
 
 		public void StartPage()
 		{
-			Module.my(b);
+			Module.StartPrintPage(b);
 		}
 
 		public void Print(selmelinBitmap bmp)
 		{
-			Module.mz(b, bmp);
+			Module.PrintBitmap(b, bmp);
 		}
 
 		public void EndPage()
@@ -156,7 +156,7 @@ namespace selmelin.Imaging
 		{
 			if (b != null)
 			{
-				Module.mv(b);
+				Module.ReleasePrint(b);
 				Marshal.FreeHGlobal(new IntPtr(b));
 				b = null;
 			}
@@ -164,7 +164,8 @@ namespace selmelin.Imaging
 	}
 
 	/// <summary>
-	/// The native state of one print job, in the 32-bit layout that Module.mv, my, mz and nb read.
+	/// The native state of one print job, in the 32-bit layout that Module.ReleasePrint,
+	/// StartPrintPage, PrintBitmap and CopyPrintPage read.
 	/// </summary>
 	[StructLayout(LayoutKind.Explicit, Size = 0x34)]
 	struct selmelinPrintInternal
