@@ -13,7 +13,7 @@ namespace selmelin.Imaging
 		private int cCode;
 		private int cValue;
 		private string[] cText;
-		private e cBarWidth;
+		private selmelinCode128BarWidths cBarWidth;
 		/// <summary>
 		/// One symbol from its six bar widths in modules, black first, its value and its text in
 		/// sets A and B (as character codes).
@@ -93,7 +93,7 @@ namespace selmelin.Imaging
 	/// <summary>
 	/// The six bar widths of one Code 128 symbol, in modules, black first.
 	/// </summary>
-	unsafe struct e
+	unsafe struct selmelinCode128BarWidths
 	{
 		public fixed int Width[6];
 	}

@@ -13,10 +13,10 @@ namespace selmelin.Imaging
 		private int cRow;
 		private int cLength;
 		private int cMinBarWidth;
-		private v cBitMask;
+		private selmelinBitMasks cBitMask;
 		private unsafe sbyte* cScanRow;
-		private w cNWidth;
-		private w cWWidth;
+		private selmelinNWWidths cNWidth;
+		private selmelinNWWidths cWWidth;
 		private selmelinBarcodeType cBarcodeType;
 		private selmelinNWBarcodeDef cBCDef;
 		/// <summary>
@@ -266,14 +266,14 @@ namespace selmelin.Imaging
 	/// <summary>
 	/// The eight bit masks of one byte of a packed 1bpp row, leftmost pixel (0x80) first.
 	/// </summary>
-	unsafe struct v
+	unsafe struct selmelinBitMasks
 	{
 		public fixed byte Mask[8];
 	}
 	/// <summary>
 	/// A bar width the scanner measures, per colour: index 0 white, 1 black.
 	/// </summary>
-	unsafe struct w
+	unsafe struct selmelinNWWidths
 	{
 		public fixed double Width[2];
 	}
