@@ -122,9 +122,9 @@ namespace selmelin.Imaging
 			{
 				switch (Code)
 				{
-					case 0x4b:
-					case 0x10b:
-					case 0x1cb:
+					case selmelinBarcodeDefCode128.StartB:
+					case selmelinBarcodeDefCode128.StartA:
+					case selmelinBarcodeDefCode128.StartC:
 						return bc.Value;
 					default:
 						return -1;
@@ -132,7 +132,7 @@ namespace selmelin.Imaging
 			}
 			else
 			{
-				*IsLast = Code == 0x2e3 ? 1 : 0;
+				*IsLast = Code == selmelinBarcodeDefCode128.Stop ? 1 : 0;
 				return bc.Value;
 			}
 		}

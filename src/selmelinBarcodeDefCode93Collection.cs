@@ -174,7 +174,7 @@ namespace selmelin.Imaging
 				return -1;
 			}
 			// Start and stop share value 47, so only a 47 after position 0 marks the end.
-			if (Pos > 0 && itemByCode.Value == 47)
+			if (Pos > 0 && itemByCode.Value == StartValue)
 			{
 				*IsLast = 1;
 			}
