@@ -192,26 +192,26 @@ internal class Module
     {
         int num2;
         int num = 1;
-        *((int*)min) = 8;
-        *((int*)max) = 0;
+        *min = 8;
+        *max = 0;
         for (num2 = 0; num2 < 8; num2++)
         {
             if ((c & num) == 0)
             {
-                if (*((int*)min) > num2)
+                if (*min > num2)
                 {
-                    *((int*)min) = num2;
+                    *min = num2;
                 }
-                if (*((int*)max) < num2)
+                if (*max < num2)
                 {
-                    *((int*)max) = num2;
+                    *max = num2;
                 }
             }
             num *= 2;
         }
-        int num3 = *((int*)min);
-        *((int*)min) = 7 - (*((int*)max));
-        *((int*)max) = 7 - num3;
+        int num3 = *min;
+        *min = 7 - *max;
+        *max = 7 - num3;
     }
 
     /// <summary>
@@ -307,11 +307,9 @@ internal class Module
         ScanLine line4;
         _selmelinBarcodeInfoCollection infos = new _selmelinBarcodeInfoCollection();
         arrBarcodeInfo = new ArrayList();
-        new ArrayList();
         double num2;
         Rectangle r = new Rectangle();
         Rectangle rectangle3 = new Rectangle();
-        Rectangle rectangle4 = new Rectangle();
         // An empty input is returned as is, cast to the internal type, so it must already be a
         // _selmelinBarcodeInfoCollection.
         if (bcs.Count == 0)
@@ -340,8 +338,7 @@ internal class Module
             // merged location.
             if ((rectangle3.Contains(line2.r) && (string.Compare(line2.Code, line.Code) == 0)) && (((selmelinBarcodeInfo)line.bi).BarcodeType == line2.BarcodeType))
             {
-                rectangle4 = Rectangle.Union(line.r, line2.r);
-                line.r = rectangle4;
+                line.r = Rectangle.Union(line.r, line2.r);
                 line.rOrig = line.r;
             }
             else
@@ -385,7 +382,7 @@ internal class Module
             // Lines are grouped when their tops match and their widths differ by less than 10 %.
             // For example 185 against 200 gives 0.075 and joins the group, while 175 gives 0.125
             // and starts a new one.
-            if ((line4.r.Y == line3.r.Y) && (Math.Abs((double)(1.0 - (Convert.ToDouble(line4.r.Width) / Convert.ToDouble(line3.r.Width)))) < 0.1))
+            if ((line4.r.Y == line3.r.Y) && (Math.Abs(1.0 - (Convert.ToDouble(line4.r.Width) / Convert.ToDouble(line3.r.Width))) < 0.1))
             {
                 arrBarcodeInfo.Add(line4);
             }
@@ -501,8 +498,8 @@ internal class Module
         num11 = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 10);
         num4 = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 0x58);
         num3 = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 90);
-        num10 = ((double)num12) / num4;
-        num9 = ((double)num11) / num3;
+        num10 = num12 / num4;
+        num9 = num11 / num3;
         num2 = ((double)bmp.Height) / bmp.VerticalResolution;
         num = ((double)bmp.Width) / bmp.HorizontalResolution;
         // For example, a 4800 px page at 600 dpi is 8 in wide. A 1200 px image at 200 dpi is 6 in
@@ -530,7 +527,7 @@ internal class Module
         // 0xcc0020 is SRCCOPY.
         StretchBlt(*((HDC__**)(((IntPtr)b) + 0x1c)), num8, num7, num6, num5, dcCompat, 0, 0, bmp.Width, bmp.Height, 0xcc0020);
         // The original bitmap is selected back before the GDI copy of bmp and the DC are deleted.
-        SelectObject(dcCompat, (void*)old);
+        SelectObject(dcCompat, old);
         DeleteObject((void*)hbitmap);
         DeleteDC(dcCompat);
     }
@@ -546,11 +543,11 @@ internal class Module
         int w = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 8);
         int h = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 10);
         HBITMAP__* bmp = CreateCompatibleBitmap(*((HDC__**)(((IntPtr)b) + 0x1c)), w, h);
-        HBITMAP__* old = (HBITMAP__*)SelectObject(dc, (void*)bmp);
+        HBITMAP__* old = (HBITMAP__*)SelectObject(dc, bmp);
         BitBlt(dc, 0, 0, w, h, *((HDC__**)(((IntPtr)b) + 0x1c)), 0, 0, 0xcc0020);
-        SelectObject(dc, (void*)old);
-        IntPtr hbitmap = new IntPtr((void*)bmp);
-        Bitmap image2 = (Bitmap)Image.FromHbitmap(hbitmap);
+        SelectObject(dc, old);
+        IntPtr hbitmap = new IntPtr(bmp);
+        Bitmap image2 = Image.FromHbitmap(hbitmap);
         // 0.03937... converts millimetres to inches. For example, 4800 px over 203 mm (7.99 in)
         // gives about 600 dpi.
         double resX = w / (GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x20)), 4) * 0.03937007874015748);
@@ -558,9 +555,7 @@ internal class Module
         image2.SetResolution((float)resX, (float)resY);
         // Image.FromHbitmap makes its own copy, so the GDI bitmap can be deleted afterwards.
         DeleteDC(dc);
-        DeleteObject((void*)bmp);
-
-        selmelinBitmap newBmp = new selmelinBitmap(image2);
-        return newBmp;
+        DeleteObject(bmp);
+        return new selmelinBitmap(image2);
     }
 }

@@ -13,19 +13,17 @@ namespace selmelin.Imaging
 		/// </summary>
 		public unsafe int Bin2Int(sbyte* bin)
 		{
-			sbyte* pbin;
 			int result;
 			int pos;
 			int len;
 			
 			result = 0;
-			pbin = bin;
 			// Length comes from the terminator, so the buffer must be zero-terminated.
-			len = (int)(Module.strlen(pbin));
+			len = (int)(Module.strlen(bin));
 			pos = 1;
 			for (int i = 0; i < len; i++)
 			{
-				if (pbin[i] == ((sbyte)(0x31)))
+				if (bin[i] == ((sbyte)(0x31)))
 				{
 					result += pos;
 				}

@@ -69,14 +69,12 @@ namespace selmelin.Imaging
 					}
 					while (I >= 1);
 				
-				bool isOne;
 				// Above 13 symbols two checks come before the stop. The last check, K, is the
 				// weighted sum mod 11 over everything before it, the other check included. That
 				// other check, C, is the weighted data sum mod 11.
 				if (nBarValue <= 13)
 				{
-					isOne = (CheckSum1 % StartValue == _Value[nBarValue-2])?true:false;
-					return(isOne?1:0);
+					return((CheckSum1 % StartValue == _Value[nBarValue-2])?1:0);
 				}
 				else
 				{
@@ -100,9 +98,7 @@ namespace selmelin.Imaging
 							} while (I >= 1);
 						}
 				
-						isOne = ((CheckSum1 % StartValue) == _Value[nBarValue-3])?true:false;
-
-						return(isOne?1:0);
+						return((CheckSum1 % StartValue == _Value[nBarValue-3])?1:0);
 					}
 				}
 			}
@@ -190,7 +186,7 @@ namespace selmelin.Imaging
 
 		public override int GetBlackBarCount(int Pos)
 		{
-			return(((2+1)));
+			return(3);
 		}
 
 		public selmelinBarcodeDefCode11 get_ItemByCode(int code)

@@ -89,11 +89,8 @@ namespace selmelin.Imaging
 				while (I < nCode - 2);
 			Result.Text = sb.ToString();
 
-			selmelinBarcodeDefCode39 tmp39;
-			tmp39 = get_ItemByValue(Code[nCode - 2]);
-			
 			sb = new StringBuilder();
-			sb.Append((char)tmp39.Text, 1);
+			sb.Append((char)get_ItemByValue(Code[nCode - 2]).Text, 1);
 			Result.txtCheckSum = sb.ToString();
 			
 			return(Result);

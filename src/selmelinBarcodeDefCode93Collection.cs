@@ -136,7 +136,7 @@ namespace selmelin.Imaging
 					{
 					case 0:
 						num++;
-						b2 = (sbyte)((sbyte)this.get_ItemByValue(Code[num]).Value - 9);
+						b2 = (sbyte)(this.get_ItemByValue(Code[num]).Value - 9);
 						break;
 					case 1:
 						num++;
@@ -145,11 +145,11 @@ namespace selmelin.Imaging
 						break;
 					case 2:
 						num++;
-						b2 = (sbyte)((sbyte)this.get_ItemByValue(Code[num]).Value + 23);
+						b2 = (sbyte)(this.get_ItemByValue(Code[num]).Value + 23);
 						break;
 					case 3:
 						num++;
-						b2 = (sbyte)((sbyte)this.get_ItemByValue(Code[num]).Value + 87);
+						b2 = (sbyte)(this.get_ItemByValue(Code[num]).Value + 87);
 						break;
 					default:
 						b2 = itemByValue.Text;

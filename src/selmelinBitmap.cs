@@ -182,8 +182,7 @@ public partial class selmelinBitmap : IDisposable
 				cBmpData = cBmp.LockBits(rectangle, System.Drawing.Imaging.ImageLockMode.ReadWrite, PixelFormat.Format1bppIndexed);
 				break;
 			}
-			IntPtr scan = cBmpData.Scan0;
-			cBmpPixels = scan;
+			cBmpPixels = cBmpData.Scan0;
 			cBmpStride = cBmpData.Stride;
 			pBits = (byte*)cBmpPixels.ToPointer();
 		}
@@ -243,8 +242,7 @@ public partial class selmelinBitmap : IDisposable
 		{
 			// Only the Page dimension counts; images with other frame dimensions report a single
 			// frame.
-			Guid guid = FrameDimension.Page.Guid;
-			if (frameDimensionsList[i].Equals(guid))
+			if (frameDimensionsList[i].Equals(FrameDimension.Page.Guid))
 			{
 				hasPages = 1;
 			}
@@ -847,7 +845,7 @@ public partial class selmelinBitmap : IDisposable
 				*(int*)(cBmpStride * y + pBits + x * 4) = Color | unchecked((int)0xFF000000);
 				break;
 			case PixelFormat.Format8bppIndexed:
-				*(cBmpStride * y + pBits + x) = (byte)(int)(((Color >> 8) & 0xFF) * 0.587 + ((Color >> 16) & 0xFF) * 0.299 + (Color & 0xFF) * 0.114);
+				*(cBmpStride * y + pBits + x) = (byte)(((Color >> 8) & 0xFF) * 0.587 + ((Color >> 16) & 0xFF) * 0.299 + (Color & 0xFF) * 0.114);
 				break;
 			default:
 				byte* ptr = cBmpStride * y + pBits + x / 8;
@@ -1300,7 +1298,7 @@ public partial class selmelinBitmap : IDisposable
 					int red = src[2];
 					// Weights 0.299/0.587/0.114 sum to 1, so white (255,255,255) stays 255 and the
 					// cast never overflows the byte.
-					byte gray = (byte)(int)(green * 0.587 + red * 0.299 + blue * 0.114);
+					byte gray = (byte)(green * 0.587 + red * 0.299 + blue * 0.114);
 					*dst = gray;
 					dst[1] = gray;
 					dst[2] = gray;
