@@ -171,16 +171,16 @@ internal class Module
     /// </summary>
     public static int GetBlackCount(selmelinBitmap bmp, int row, int startCol, int endCol)
     {
-        int num;
-        int num2 = 0;
-        for (num = startCol; num <= endCol; num++)
+        int col;
+        int count = 0;
+        for (col = startCol; col <= endCol; col++)
         {
-            if (bmp.GetPixel(num, row) != bmp.GetPixel(num, row + 1))
+            if (bmp.GetPixel(col, row) != bmp.GetPixel(col, row + 1))
             {
-                num2++;
+                count++;
             }
         }
-        return num2;
+        return count;
     }
 
     /// <summary>
@@ -190,28 +190,28 @@ internal class Module
     /// </summary>
     public static unsafe void MinMaxBit(byte c, int* min, int* max)
     {
-        int num2;
-        int num = 1;
+        int bit;
+        int mask = 1;
         *min = 8;
         *max = 0;
-        for (num2 = 0; num2 < 8; num2++)
+        for (bit = 0; bit < 8; bit++)
         {
-            if ((c & num) == 0)
+            if ((c & mask) == 0)
             {
-                if (*min > num2)
+                if (*min > bit)
                 {
-                    *min = num2;
+                    *min = bit;
                 }
-                if (*max < num2)
+                if (*max < bit)
                 {
-                    *max = num2;
+                    *max = bit;
                 }
             }
-            num *= 2;
+            mask *= 2;
         }
-        int num3 = *min;
+        int oldMin = *min;
         *min = 7 - *max;
-        *max = 7 - num3;
+        *max = 7 - oldMin;
     }
 
     /// <summary>
@@ -222,16 +222,16 @@ internal class Module
     {
         _selmelinBarcodeInfo info;
         ScanLine line;
-        _selmelinBarcodeInfo info2;
-        _selmelinBarcodeInfo info3;
+        _selmelinBarcodeInfo best;
+        _selmelinBarcodeInfo candidate;
         IEnumerator enumerator;
-        int num;
-        int num2;
+        int j;
+        int i;
         Hashtable hashtable = new Hashtable(CaseInsensitiveHashCodeProvider.Default, CaseInsensitiveComparer.Default);
         Rectangle rectangle = new Rectangle();
-        for (num2 = 0; num2 < arr.Count; num2++)
+        for (i = 0; i < arr.Count; i++)
         {
-            line = (ScanLine)arr[num2];
+            line = (ScanLine)arr[i];
             info = (_selmelinBarcodeInfo)hashtable[line.Code];
             if (info == null)
             {
@@ -244,9 +244,9 @@ internal class Module
                 info.RowCount = 0;
                 hashtable[line.Code] = info;
             }
-            for (num = 0; num < line.bi.LocationCount; num++)
+            for (j = 0; j < line.bi.LocationCount; j++)
             {
-                rectangle = line.bi.GetLocation(num);
+                rectangle = line.bi.GetLocation(j);
                 if (line.rOrig.Contains(rectangle))
                 {
                     info.AddLocation(rectangle.Left, rectangle.Right, rectangle.Y);
@@ -257,38 +257,38 @@ internal class Module
         // Preference order: a valid checksum first, then more rows. On a tie the first value
         // enumerated wins, and Hashtable order is not defined.
         enumerator = hashtable.Values.GetEnumerator();
-        info2 = null;
+        best = null;
         if (enumerator.MoveNext())
         {
             do
             {
-                if (info2 == null)
+                if (best == null)
                 {
-                    info2 = (_selmelinBarcodeInfo)enumerator.Current;
+                    best = (_selmelinBarcodeInfo)enumerator.Current;
                 }
                 else
                 {
-                    info3 = (_selmelinBarcodeInfo)enumerator.Current;
-                    if (info2.cCheckSumValid != 0)
+                    candidate = (_selmelinBarcodeInfo)enumerator.Current;
+                    if (best.cCheckSumValid != 0)
                     {
-                        if ((info3.cCheckSumValid != 0) && (info3.RowCount > info2.RowCount))
+                        if ((candidate.cCheckSumValid != 0) && (candidate.RowCount > best.RowCount))
                         {
-                            info2 = info3;
+                            best = candidate;
                         }
                     }
-                    else if (info3.cCheckSumValid != 0)
+                    else if (candidate.cCheckSumValid != 0)
                     {
-                        info2 = info3;
+                        best = candidate;
                     }
-                    else if (info3.RowCount > info2.RowCount)
+                    else if (candidate.RowCount > best.RowCount)
                     {
-                        info2 = info3;
+                        best = candidate;
                     }
                 }
             }
             while (enumerator.MoveNext());
         }
-        return info2;
+        return best;
     }
 
     /// <summary>
@@ -297,28 +297,28 @@ internal class Module
     /// </summary>
     public static _selmelinBarcodeInfoCollection SelectValidBarcodes(selmelinBarcodeInfoCollection bcs, selmelinBitmap bmp)
     {
-        int num;
-        ScanLine line;
+        int n;
+        ScanLine merged;
         ArrayList arrBarcodeInfo;
-        ScanLine line2;
+        ScanLine next;
         ArrayList arrBarcodes;
-        ScanLine line3;
+        ScanLine first;
         selmelinBarcodeInfo info;
-        ScanLine line4;
+        ScanLine nextLine;
         _selmelinBarcodeInfoCollection infos = new _selmelinBarcodeInfoCollection();
         arrBarcodeInfo = new ArrayList();
-        double num2;
+        double changes;
         Rectangle r = new Rectangle();
-        Rectangle rectangle3 = new Rectangle();
+        Rectangle area = new Rectangle();
         // An empty input is returned as is, cast to the internal type, so it must already be a
         // _selmelinBarcodeInfoCollection.
         if (bcs.Count == 0)
         {
             return (_selmelinBarcodeInfoCollection)bcs;
         }
-        for (num = 0; num < bcs.Count; num++)
+        for (n = 0; n < bcs.Count; n++)
         {
-            info = bcs[num];
+            info = bcs[n];
             for (int i = 0; i < info.LocationCount; i++)
             {
                 r = info.GetLocation(i);
@@ -327,44 +327,44 @@ internal class Module
         }
         arrBarcodeInfo.Sort();
         arrBarcodes = new ArrayList();
-        line = (ScanLine)arrBarcodeInfo[0];
-        for (num = 1; num < arrBarcodeInfo.Count; num++)
+        merged = (ScanLine)arrBarcodeInfo[0];
+        for (n = 1; n < arrBarcodeInfo.Count; n++)
         {
-            line2 = (ScanLine)arrBarcodeInfo[num];
-            rectangle3 = line.r;
-            rectangle3.Inflate(2, 2);
+            next = (ScanLine)arrBarcodeInfo[n];
+            area = merged.r;
+            area.Inflate(2, 2);
             // Consecutive lines merge when the next one lies within 2 pixels of the current one
             // and has the same code and type. rOrig follows the union so SelectBarcode keeps every
             // merged location.
-            if ((rectangle3.Contains(line2.r) && (string.Compare(line2.Code, line.Code) == 0)) && (((selmelinBarcodeInfo)line.bi).BarcodeType == line2.BarcodeType))
+            if ((area.Contains(next.r) && (string.Compare(next.Code, merged.Code) == 0)) && (((selmelinBarcodeInfo)merged.bi).BarcodeType == next.BarcodeType))
             {
-                line.r = Rectangle.Union(line.r, line2.r);
-                line.rOrig = line.r;
+                merged.r = Rectangle.Union(merged.r, next.r);
+                merged.rOrig = merged.r;
             }
             else
             {
-                arrBarcodes.Add(line);
-                line = line2;
+                arrBarcodes.Add(merged);
+                merged = next;
             }
         }
         // The last open line would otherwise be dropped.
-        arrBarcodes.Add(line);
+        arrBarcodes.Add(merged);
         try
         {
             // Release runs in finally so the bitmap is freed even if a pixel read throws.
             bmp.Access();
-            for (num = 0; num < arrBarcodes.Count; num++)
+            for (n = 0; n < arrBarcodes.Count; n++)
             {
-                line3 = (ScanLine)arrBarcodes[num];
+                first = (ScanLine)arrBarcodes[n];
                 // A line on the top row has no row above it to compare with, and stays.
-                num2 = (line3.r.Y < 1) ? 1.0 : Convert.ToDouble(GetBlackCount(bmp, line3.r.Y - 1, line3.r.Left, line3.r.Right)) / Convert.ToDouble(line3.r.Width);
+                changes = (first.r.Y < 1) ? 1.0 : Convert.ToDouble(GetBlackCount(bmp, first.r.Y - 1, first.r.Left, first.r.Right)) / Convert.ToDouble(first.r.Width);
                 // Moves the top edge up while fewer than 10 % of the columns change against the
                 // row below. For example, a width of 200 needs 20 changes to stop. Y never goes
                 // below 1, so row Y-1 stays valid.
-                while ((num2 < 0.1) && (line3.r.Y > 1))
+                while ((changes < 0.1) && (first.r.Y > 1))
                 {
-                    line3.r.Y--;
-                    num2 = Convert.ToDouble(GetBlackCount(bmp, line3.r.Y - 1, line3.r.Left, line3.r.Right)) / Convert.ToDouble(line3.r.Width);
+                    first.r.Y--;
+                    changes = Convert.ToDouble(GetBlackCount(bmp, first.r.Y - 1, first.r.Left, first.r.Right)) / Convert.ToDouble(first.r.Width);
                 }
             }
         }
@@ -374,24 +374,24 @@ internal class Module
         }
         arrBarcodes.Sort();
         arrBarcodeInfo = new ArrayList();
-        line3 = (ScanLine)arrBarcodes[0];
-        arrBarcodeInfo.Add(line3);
-        for (num = 1; num < arrBarcodes.Count; num++)
+        first = (ScanLine)arrBarcodes[0];
+        arrBarcodeInfo.Add(first);
+        for (n = 1; n < arrBarcodes.Count; n++)
         {
-            line4 = (ScanLine)arrBarcodes[num];
+            nextLine = (ScanLine)arrBarcodes[n];
             // Lines are grouped when their tops match and their widths differ by less than 10 %.
             // For example 185 against 200 gives 0.075 and joins the group, while 175 gives 0.125
             // and starts a new one.
-            if ((line4.r.Y == line3.r.Y) && (Math.Abs(1.0 - (Convert.ToDouble(line4.r.Width) / Convert.ToDouble(line3.r.Width))) < 0.1))
+            if ((nextLine.r.Y == first.r.Y) && (Math.Abs(1.0 - (Convert.ToDouble(nextLine.r.Width) / Convert.ToDouble(first.r.Width))) < 0.1))
             {
-                arrBarcodeInfo.Add(line4);
+                arrBarcodeInfo.Add(nextLine);
             }
             else
             {
                 infos.Add(SelectBarcode(arrBarcodeInfo));
                 arrBarcodeInfo = new ArrayList();
-                arrBarcodeInfo.Add(line4);
-                line3 = line4;
+                arrBarcodeInfo.Add(nextLine);
+                first = nextLine;
             }
         }
         // The final group is flushed. Each group is non-empty, so SelectBarcode never returns null
@@ -425,34 +425,34 @@ internal class Module
     /// </summary>
     public static unsafe void ReleasePrint(selmelinPrintInternal* b)
     {
-        uint num;
-        uint num2;
-        uint num3;
-        uint num4;
+        uint hDC;
+        uint hPrinterDC;
+        uint hPrinter;
+        uint pDevMode;
         if (*((int*)(((IntPtr)b) + 0x2c)) != 0)
         {
             SelectObject(*((HDC__**)(((IntPtr)b) + 0x1c)), *((void**)(((IntPtr)b) + 0x30)));
             DeleteObject(*((void**)(((IntPtr)b) + 0x2c)));
         }
-        num = (uint)*((int*)(((IntPtr)b) + 0x1c));
-        if (num != 0)
+        hDC = (uint)*((int*)(((IntPtr)b) + 0x1c));
+        if (hDC != 0)
         {
-            DeleteDC((HDC__*)num);
+            DeleteDC((HDC__*)hDC);
         }
-        num2 = (uint)*((int*)(((IntPtr)b) + 0x20));
-        if (num2 != 0)
+        hPrinterDC = (uint)*((int*)(((IntPtr)b) + 0x20));
+        if (hPrinterDC != 0)
         {
-            DeleteDC((HDC__*)num2);
+            DeleteDC((HDC__*)hPrinterDC);
         }
-        num3 = (uint)*((int*)b);
-        if (num3 != 0)
+        hPrinter = (uint)*((int*)b);
+        if (hPrinter != 0)
         {
-            ClosePrinter((void*)num3);
+            ClosePrinter((void*)hPrinter);
         }
-        num4 = *((uint*)(((IntPtr)b) + 4));
-        if (num4 != 0)
+        pDevMode = *((uint*)(((IntPtr)b) + 4));
+        if (pDevMode != 0)
         {
-            free((void*)num4);
+            free((void*)pDevMode);
         }
     }
 
@@ -479,53 +479,53 @@ internal class Module
     public static unsafe void PrintBitmap(selmelinPrintInternal* b, selmelinBitmap bmp)
     {
         HDC__* dcCompat;
-        double num;
-        double num2;
-        double num3;
-        double num4;
-        int num5;
-        int num6;
-        int num7;
-        int num8;
-        double num9;
-        double num10;
-        int num11;
-        int num12;
+        double imageWidthInch;
+        double imageHeightInch;
+        double dpiY;
+        double dpiX;
+        int height;
+        int width;
+        int top;
+        int left;
+        double pageHeightInch;
+        double pageWidthInch;
+        int pageHeight;
+        int pageWidth;
         IntPtr hbitmap = bmp.GetHbitmap();
         dcCompat = CreateCompatibleDC(*((HDC__**)(((IntPtr)b) + 0x1c)));
         HBITMAP__* old = (HBITMAP__*)SelectObject(dcCompat, (void*)hbitmap);
-        num12 = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 8);
-        num11 = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 10);
-        num4 = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 0x58);
-        num3 = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 90);
-        num10 = num12 / num4;
-        num9 = num11 / num3;
-        num2 = ((double)bmp.Height) / bmp.VerticalResolution;
-        num = ((double)bmp.Width) / bmp.HorizontalResolution;
+        pageWidth = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 8);
+        pageHeight = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 10);
+        dpiX = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 0x58);
+        dpiY = GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x1c)), 90);
+        pageWidthInch = pageWidth / dpiX;
+        pageHeightInch = pageHeight / dpiY;
+        imageHeightInch = ((double)bmp.Height) / bmp.VerticalResolution;
+        imageWidthInch = ((double)bmp.Width) / bmp.HorizontalResolution;
         // For example, a 4800 px page at 600 dpi is 8 in wide. A 1200 px image at 200 dpi is 6 in
         // wide, so it is offset by (8-6)*600*0.5 = 600 px and drawn 3600 px wide.
-        if (num < num10)
+        if (imageWidthInch < pageWidthInch)
         {
-            num8 = (int)(((num10 - num) * num4) * 0.5);
-            num6 = (int)(num * num4);
+            left = (int)(((pageWidthInch - imageWidthInch) * dpiX) * 0.5);
+            width = (int)(imageWidthInch * dpiX);
         }
         else
         {
-            num8 = 0;
-            num6 = num12;
+            left = 0;
+            width = pageWidth;
         }
-        if (num2 < num9)
+        if (imageHeightInch < pageHeightInch)
         {
-            num7 = (int)(((num9 - num2) * num3) * 0.5);
-            num5 = (int)(num2 * num3);
+            top = (int)(((pageHeightInch - imageHeightInch) * dpiY) * 0.5);
+            height = (int)(imageHeightInch * dpiY);
         }
         else
         {
-            num7 = 0;
-            num5 = num11;
+            top = 0;
+            height = pageHeight;
         }
         // 0xcc0020 is SRCCOPY.
-        StretchBlt(*((HDC__**)(((IntPtr)b) + 0x1c)), num8, num7, num6, num5, dcCompat, 0, 0, bmp.Width, bmp.Height, 0xcc0020);
+        StretchBlt(*((HDC__**)(((IntPtr)b) + 0x1c)), left, top, width, height, dcCompat, 0, 0, bmp.Width, bmp.Height, 0xcc0020);
         // The original bitmap is selected back before the GDI copy of bmp and the DC are deleted.
         SelectObject(dcCompat, old);
         DeleteObject((void*)hbitmap);
@@ -547,15 +547,15 @@ internal class Module
         BitBlt(dc, 0, 0, w, h, *((HDC__**)(((IntPtr)b) + 0x1c)), 0, 0, 0xcc0020);
         SelectObject(dc, old);
         IntPtr hbitmap = new IntPtr(bmp);
-        Bitmap image2 = Image.FromHbitmap(hbitmap);
+        Bitmap image = Image.FromHbitmap(hbitmap);
         // 0.03937... converts millimetres to inches. For example, 4800 px over 203 mm (7.99 in)
         // gives about 600 dpi.
         double resX = w / (GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x20)), 4) * 0.03937007874015748);
         double resY = h / (GetDeviceCaps(*((HDC__**)(((IntPtr)b) + 0x20)), 6) * 0.03937007874015748);
-        image2.SetResolution((float)resX, (float)resY);
+        image.SetResolution((float)resX, (float)resY);
         // Image.FromHbitmap makes its own copy, so the GDI bitmap can be deleted afterwards.
         DeleteDC(dc);
         DeleteObject(bmp);
-        return new selmelinBitmap(image2);
+        return new selmelinBitmap(image);
     }
 }

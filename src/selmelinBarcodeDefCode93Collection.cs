@@ -66,50 +66,50 @@ namespace selmelin.Imaging
 			{
 				return 0;
 			}
-			int num = 0;
-			int num2 = 1;
+			int sum = 0;
+			int weight = 1;
 			// C check: data is weighted from the rightmost, with weights 1 to 20 that cycle back
 			// to 1. For data 10, 20: (20*1 + 10*2) % 47 = 40.
-			int num3 = nBarValue - 4;
-			if (num3 >= 1)
+			int pos = nBarValue - 4;
+			if (pos >= 1)
 			{
 				do
 				{
-					num = _Value[num3] * num2 + num;
-					num2++;
-					if (num2 > 20)
+					sum = _Value[pos] * weight + sum;
+					weight++;
+					if (weight > 20)
 					{
-						num2 = 1;
+						weight = 1;
 					}
-					num3--;
+					pos--;
 				}
-				while (num3 >= 1);
+				while (pos >= 1);
 			}
-			int num4 = nBarValue - 3;
-			if (num % 47 != _Value[num4])
+			int checkPos = nBarValue - 3;
+			if (sum % 47 != _Value[checkPos])
 			{
 				return 0;
 			}
-			num = 0;
-			num2 = 1;
+			sum = 0;
+			weight = 1;
 			// K check also weighs in C, with weights cycling 1 to 15. Continuing the example:
 			// (40*1 + 20*2 + 10*3) % 47 = 16.
-			num3 = num4;
-			if (num3 >= 1)
+			pos = checkPos;
+			if (pos >= 1)
 			{
 				do
 				{
-					num = _Value[num3] * num2 + num;
-					num2++;
-					if (num2 > 15)
+					sum = _Value[pos] * weight + sum;
+					weight++;
+					if (weight > 15)
 					{
-						num2 = 1;
+						weight = 1;
 					}
-					num3--;
+					pos--;
 				}
-				while (num3 >= 1);
+				while (pos >= 1);
 			}
-			if (num % 47 != _Value[nBarValue - 2])
+			if (sum % 47 != _Value[nBarValue - 2])
 			{
 				return 0;
 			}
@@ -118,8 +118,8 @@ namespace selmelin.Imaging
 
 		public override selmelinBarcodeInfo Decode(int[] Code, int nCode)
 		{
-			int num = 1;
-			sbyte b2;
+			int i = 1;
+			sbyte character;
 			_selmelinBarcodeInfo barcodeInfo = new _selmelinBarcodeInfo();
 			barcodeInfo.BarcodeType = selmelinBarcodeType.Code93;
 			System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
@@ -129,36 +129,36 @@ namespace selmelin.Imaging
 			{
 				do
 				{
-					selmelinBarcodeDefCode93 itemByValue = this.get_ItemByValue(Code[num]);
+					selmelinBarcodeDefCode93 itemByValue = this.get_ItemByValue(Code[i]);
 					// Values 43 to 46 are shifts that consume the next symbol. For example, shift
 					// 46 followed by value 10 gives 10 + 87 = 97.
 					switch (itemByValue.Value - Shift1Value)
 					{
 					case 0:
-						num++;
-						b2 = (sbyte)(this.get_ItemByValue(Code[num]).Value - 9);
+						i++;
+						character = (sbyte)(this.get_ItemByValue(Code[i]).Value - 9);
 						break;
 					case 1:
-						num++;
+						i++;
 						// Shift2Map has 23 entries, so only symbol values 10 to 32 index into it.
-						b2 = selmelinBarcodeDefCode93Collection.Shift2Map[this.get_ItemByValue(Code[num]).Value - 10];
+						character = selmelinBarcodeDefCode93Collection.Shift2Map[this.get_ItemByValue(Code[i]).Value - 10];
 						break;
 					case 2:
-						num++;
-						b2 = (sbyte)(this.get_ItemByValue(Code[num]).Value + 23);
+						i++;
+						character = (sbyte)(this.get_ItemByValue(Code[i]).Value + 23);
 						break;
 					case 3:
-						num++;
-						b2 = (sbyte)(this.get_ItemByValue(Code[num]).Value + 87);
+						i++;
+						character = (sbyte)(this.get_ItemByValue(Code[i]).Value + 87);
 						break;
 					default:
-						b2 = itemByValue.Text;
+						character = itemByValue.Text;
 						break;
 					}
-					stringBuilder.Append((char)b2, 1);
-					num++;
+					stringBuilder.Append((char)character, 1);
+					i++;
 				}
-				while (num < nCode - 3);
+				while (i < nCode - 3);
 			}
 
 			barcodeInfo.Text = stringBuilder.ToString();

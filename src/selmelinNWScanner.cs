@@ -24,15 +24,15 @@ namespace selmelin.Imaging
 		/// </summary>
 		private int[] ReDimPreserve(int[] arr, int n)
 		{
-			int[] getReDimPreserve;
+			int[] result;
 			
-			getReDimPreserve = new int[n];
-			getReDimPreserve.Initialize();
+			result = new int[n];
+			result.Initialize();
 			for (int i = 0; i < System.Math.Min(n, arr.Length); i++)
 			{
-				getReDimPreserve[i] = arr[i];
+				result[i] = arr[i];
 			}
-			return getReDimPreserve;
+			return result;
 		}
 		
 		
